@@ -10,7 +10,6 @@ using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.ResManager;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 using FlurrySDK;
 using TMPro;
 

@@ -9,6 +9,16 @@ namespace GDPR {
         public const int NON_PERSONALIZED = 1;
         public const int PERSONALIZED = 0;
         public const int NOT_DEFINED = -1;
+
+        public static class NPA {
+            public const int NPA_ON = NON_PERSONALIZED;
+            public const int NPA_OFF = PERSONALIZED;
+        }
+
+        public static class USER_DECISION {
+            public const int YES = PERSONALIZED;
+            public const int NO = NON_PERSONALIZED;
+        }
         private int npa = NOT_DEFINED;
         private NeedToRestart restartDelegate;
 

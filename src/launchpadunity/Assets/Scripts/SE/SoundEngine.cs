@@ -1,5 +1,4 @@
 using launchpadunity.Assets.Scripts.Model;
-using launchpadunity.Assets.Scripts.Model.FX;
 using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.View;
 using UnityEngine;
@@ -26,6 +25,7 @@ namespace launchpadunity.Assets.Scripts.SE
         /// </summary>
         public const int RESULT_OK = 0;
         public const int RESULT_ERROR = 1;
+        public const int LOAD_PRESET_ERROR = RESULT_ERROR;
 
         /// <summary>
         /// Receives the normalized, trimmed interleaved samples once a recording stops.

@@ -6,9 +6,7 @@ using Com.TheFallenGames.OSA.DataHelpers;
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using s343.AEE.Examples.AudibrainAudioVisualizerPack;
 using System.Collections;
-using Com.TheFallenGames.OSA.Util;
 using FlurrySDK;
 
 namespace launchpadunity.Assets.Scripts.View

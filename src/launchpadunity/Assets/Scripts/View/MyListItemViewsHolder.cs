@@ -2,7 +2,6 @@ using Com.TheFallenGames.OSA.Core;
 using UnityEngine;
 using Com.TheFallenGames.OSA.CustomParams;
 using Com.TheFallenGames.OSA.DataHelpers;
-using s343.AEE.Examples.AudibrainAudioVisualizerPack;
 
 namespace launchpadunity.Assets.Scripts.View
 {

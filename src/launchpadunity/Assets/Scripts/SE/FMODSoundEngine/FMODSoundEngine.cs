@@ -7,14 +7,10 @@ using System.Linq;
 using FMODUnity;
 using System.IO;
 using launchpadunity.Assets.Scripts.View;
-using launchpadunity.Assets.Scripts.Helpers;
-using launchpadunity.Assets.Scripts.Core.Model;
 using System;
 using System.Collections;
-using launchpadunity.Network;
 using launchpadunity.Assets.Scripts.ResManager;
 using System.Threading;
-using RenderHeads.Media.AVProVideo;
 using launchpadunity.Assets.Encoder;
 
 namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
@@ -606,6 +602,15 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 delayDSP.setBypass(true);
                 delayDSP.reset();
             }
+        }
+
+        /// <summary>
+        /// The engine's flanger takes mix, depth and rate; FlangerPadView uses this form only after
+        /// the three-argument one throws.
+        /// </summary>
+        public override int StartFlanger(float dry, float wet, float depth, float rate)
+        {
+            throw new NotImplementedException();
         }
 
         public override int StartFlanger(float mix, float depth, float rate)

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using launchpadunity.Assets.Scripts.Model;
-using launchpadunity.Assets.Scripts.Model.FX;
 using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.ResManager;
 using launchpadunity.Assets.Scripts.View;

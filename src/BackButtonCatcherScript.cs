@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Invokes exitAction when the device back key (Escape) goes down.
+/// </summary>
+public class BackButtonCatcherScript : MonoBehaviour
+{
+    public UnityEvent exitAction = new UnityEvent();
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            exitAction.Invoke();
+        }
+    }
+}
