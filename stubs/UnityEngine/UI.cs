@@ -29,8 +29,14 @@ namespace UnityEngine.Events
 
         protected void Raise(params object[] args)
         {
-            foreach (Delegate d in listeners.ToList()) d.DynamicInvoke(args);
+            foreach (Delegate d in listeners.ToList()) d.DynamicInvoke(d.Method.GetParameters().Length == 0 ? null : args);
         }
+    }
+
+    /// <summary>The editor's wiring of a method without arguments to an event of any kind.</summary>
+    public static class UnityEventTools
+    {
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.listeners.Add(call);
     }
 
     public class UnityEvent : UnityEventBase
