@@ -46,8 +46,8 @@ namespace Example
 
         private static void BuildPadScene()
         {
-            Transform canvas = Make("Canvas", null).transform;
             var vc = Make("ViewController", null).AddComponent<ViewController>();
+            Transform canvas = Make("Canvas", null).transform;
             Make("AudioListener", null).AddComponent<AudioBufferSync>().viewControllerHolder = vc.gameObject;
 
             vc.PresetNameLabelGO = Label("PresetName", canvas, string.Empty).gameObject;
@@ -133,10 +133,7 @@ namespace Example
         private static GameObject MeterPrefab()
         {
             GameObject meter = Make("Meter", null);
-            Slider slider = MakeSlider("Level", meter.transform, 0, 1, 0);
-            slider.interactable = false;
-            SliderFill fill = slider.gameObject.AddComponent<SliderFill>();
-            UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, fill.ValueChange);
+            MakeSlider("Level", meter.transform, 0, 1, 0).interactable = false;
             return Prefab(meter);
         }
 
@@ -360,7 +357,9 @@ namespace Example
 
             Transform download = Make("layoutDownload", card.transform).transform;
             TitleAndInfo(download);
-            MakeSlider("ProgressBar", download, 0, 1, 0).interactable = false;
+            Slider progress = MakeSlider("ProgressBar", download, 0, 1, 0);
+            progress.interactable = false;
+            UnityEventTools.AddVoidPersistentListener(progress.onValueChanged, progress.gameObject.AddComponent<SliderFill>().ValueChange);
             Label("ButtonMain", download, "Download").gameObject.AddComponent<Button>().onClick.AddListener(script.OnDownloadBtnPressed);
 
             Transform use = Make("layoutUse", card.transform).transform;

@@ -121,7 +121,12 @@ public class LoadingSceneMainScript : MonoBehaviour {
             {
                 using (FileStream fs = new FileStream(task.destinationPath, FileMode.Create))
                 {
-                    yield return fs.WriteAsync(download.bytes, 0, download.bytesDownloaded, System.Threading.CancellationToken.None);
+                    // The file is closed only once the write has completed, however many frames it takes.
+                    System.Threading.Tasks.Task write = fs.WriteAsync(download.bytes, 0, download.bytesDownloaded, System.Threading.CancellationToken.None);
+                    while (!write.IsCompleted)
+                    {
+                        yield return null;
+                    }
                 }
             }
             task.isFinished = true;

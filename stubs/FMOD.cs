@@ -340,8 +340,11 @@ namespace FMOD
             if (unit == null) return RESULT.ERR_INVALID_HANDLE;
             lock (Mixer.Instance)
             {
-                if (unit.bypass != bypass) Host.Print("fmod: " + unit.Name + (bypass ? " off" : " on " + unit.Parameters()));
+                if (unit.bypass == bypass) return RESULT.OK;
+                if (bypass) unit.Announce();
                 unit.bypass = bypass;
+                unit.announce = !bypass;
+                if (bypass) Host.Print("fmod: " + unit.Name + " off");
             }
             return RESULT.OK;
         }
@@ -464,7 +467,17 @@ namespace FMOD
         public bool metering;
         public readonly Dictionary<int, float> parameters = new Dictionary<int, float>();
 
+        /// <summary>Set when the unit is switched on: its line is printed with the parameters it runs with.</summary>
+        public bool announce;
+
         public string Name => description.name != null ? new string(description.name) : type.ToString();
+
+        public void Announce()
+        {
+            if (!announce) return;
+            announce = false;
+            Host.Print("fmod: " + Name + " on " + Parameters());
+        }
 
         public string Parameters()
         {
@@ -521,7 +534,11 @@ namespace FMOD
                 pendingFrames += deltaTime * Rate;
                 int frames = (int)pendingFrames;
                 pendingFrames -= frames;
-                foreach (Group g in groups) g.voices.RemoveAll(v => v.stopped || v.sound.released);
+                foreach (Group g in groups)
+                {
+                    g.voices.RemoveAll(v => v.stopped || v.sound.released);
+                    g.dsps.ForEach(d => d.Announce());
+                }
                 foreach (Group top in groups.Where(g => g.parent == null).ToList()) Mix(top, frames, 1f);
             }
         }
@@ -604,16 +621,17 @@ namespace FMOD
             {
                 foreach (Group g in Instance.groups.Where(Instance.Live))
                 {
+                    text.AppendFormat(CultureInfo.InvariantCulture, "audio group {0}: volume {1:0.###} pitch {2:0.###} level {3:0.###}\n", g.name, g.volume, g.pitch, g.rms[0] + g.rms[1]);
+                    foreach (DspUnit d in g.dsps.Where(d => !d.bypass && d.type != DSP_TYPE.FADER && d.description.read == null))
+                    {
+                        text.Append("  effect on: ").Append(d.Name).Append(' ').Append(d.Parameters()).Append('\n');
+                    }
                     foreach (Voice v in g.voices.Where(v => !v.paused && !v.stopped && !v.sound.released))
                     {
-                        text.AppendFormat(CultureInfo.InvariantCulture, "audio channel: {0} in {1} volume {2:0.###} at {3} ms\n",
-                            v.sound.name, g.name, v.volume, v.sound.ToUnit((uint)v.position, TIMEUNIT.MS));
+                        text.AppendFormat(CultureInfo.InvariantCulture, "  channel {0}: volume {1:0.###} at {2} ms{3}\n", v.sound.name, v.volume,
+                            v.sound.ToUnit((uint)v.position, TIMEUNIT.MS), v.loopStart == 0 && v.loopEnd == v.sound.frames - 1 ? string.Empty
+                                : " looping " + v.sound.ToUnit(v.loopStart, TIMEUNIT.MS) + "-" + v.sound.ToUnit(v.loopEnd, TIMEUNIT.MS) + " ms");
                     }
-                    foreach (DspUnit d in g.dsps.Where(d => !d.bypass && d.type != DSP_TYPE.FADER && d.type != DSP_TYPE.MULTIBAND_EQ && d.description.read == null))
-                    {
-                        text.Append("audio effect on: ").Append(d.Name).Append(' ').Append(d.Parameters()).Append(" in ").Append(g.name).Append('\n');
-                    }
-                    if (g.pitch != 1) text.AppendFormat(CultureInfo.InvariantCulture, "audio pitch: {0:0.###} in {1}\n", g.pitch, g.name);
                 }
             }
             return text.ToString();

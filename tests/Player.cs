@@ -55,7 +55,7 @@ namespace Tests
 
         public static void Seconds(float seconds) => Frames((int)Math.Ceiling(seconds / FRAME));
 
-        /// <summary>Runs frames until the condition holds, giving threads and downloads real time.</summary>
+        /// <summary>Runs frames in real time until the condition holds, so threads, writes and downloads get theirs.</summary>
         public static void Until(Func<bool> condition, double timeoutSeconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(timeoutSeconds);
@@ -63,7 +63,7 @@ namespace Tests
             {
                 Assert.True(DateTime.Now < end, "timed out");
                 Host.Frame(FRAME);
-                Thread.Sleep(2);
+                Thread.Sleep(5);
             }
         }
 
