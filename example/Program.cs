@@ -35,7 +35,14 @@ namespace Example
             {
                 if (clock.Elapsed.TotalSeconds >= waitUntil && commands.TryTake(out string command))
                 {
-                    if (!Run(command.Trim(), clock.Elapsed.TotalSeconds, ref waitUntil)) break;
+                    try
+                    {
+                        if (!Run(command.Trim(), clock.Elapsed.TotalSeconds, ref waitUntil)) break;
+                    }
+                    catch (Exception e)
+                    {
+                        UnityEngine.Debug.LogException(e.InnerException ?? e);
+                    }
                     continue;
                 }
                 if (commands.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil) break;

@@ -210,6 +210,8 @@ namespace Example
             close.ViewController = vc;
             close.onClickCustom = Event(() => dialog.SetActive(false));
             close.onClickCustom.AddListener(audio.Stop);
+            close.onClickCustom.AddListener(() => save.SetActive(true));
+            close.onClickCustom.AddListener(() => save.GetComponent<SaveButtonColorScript>().SetColorMode(false));
             script.RecDialogXScriptGO = x;
             dialog.SetActive(false);
             return dialog;
