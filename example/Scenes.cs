@@ -330,6 +330,7 @@ namespace Example
             exit.AddComponent<Button>().onClick.AddListener(exitScript.Click);
             manager.ExitButtonGO = exit;
             manager.presetCardPrefab = PresetCardPrefab();
+            Label("RestoreButton", store.transform, "Restore purchases").gameObject.AddComponent<Button>().onClick.AddListener(purchaser.RestorePurchases);
             store.SetActive(false);
             vc.PresetManagerGO = store;
 

@@ -112,8 +112,11 @@ namespace GoogleMobileAds.Api
         public void Show()
         {
             if (!TakeShown()) return;
-            OnUserEarnedReward?.Invoke(this, new Reward { Type = "unlock", Amount = 1 });
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
+            Host.Later(() =>
+            {
+                OnUserEarnedReward?.Invoke(this, new Reward { Type = "unlock", Amount = 1 });
+                OnAdClosed?.Invoke(this, EventArgs.Empty);
+            });
         }
     }
 }

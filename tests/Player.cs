@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,11 +20,65 @@ namespace Tests
         public const float FRAME = 1f / 60f;
         public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "padsampler-tests-" + Environment.ProcessId);
 
+        /// <summary>The folder the web stand-in answers from: WebRoot/HOST/PATH for http://HOST/PATH.</summary>
+        public static readonly string WebRoot = Path.Combine(Path.GetTempPath(), "padsampler-web-" + Environment.ProcessId);
+        private static readonly Process webHost;
+
+        /// <summary>Every remote address of the tests goes to the web stand-in, started once for the run.</summary>
+        static Player()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Scenes.Register();
+            string script = Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, "../../../../stubs/webhost.py"));
+            webHost = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" " + port + " \"" + WebRoot + "\"") { UseShellExecute = false });
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => webHost.Kill();
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+            for (int i = 0; i < 100 && !Listening(port); i++) Thread.Sleep(50);
+        }
+
+        private static bool Listening(int port)
+        {
+            try
+            {
+                using var client = new TcpClient("127.0.0.1", port);
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Serves the bytes at http://HOST/PATH.</summary>
+        public static void Serve(string hostAndPath, byte[] content)
+        {
+            string file = Path.Combine(WebRoot, hostAndPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+        }
+
+        /// <summary>A zip of the named sample files, made from a shipped sample.</summary>
+        public static byte[] SampleZip(params string[] names)
+        {
+            byte[] wav = File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "PresetsData", "dh_shot_1.wav"));
+            using var zip = new Ionic.Zip.ZipFile();
+            foreach (string name in names) zip.AddEntry(name, wav);
+            var stream = new MemoryStream();
+            zip.Save(stream);
+            return stream.ToArray();
+        }
+
         /// <summary>A new player on an empty data folder.</summary>
         public static void Fresh()
         {
-            if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
-            Directory.CreateDirectory(DataPath);
+            foreach (string dir in new[] { DataPath, WebRoot })
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                Directory.CreateDirectory(dir);
+            }
             Restart();
         }
 

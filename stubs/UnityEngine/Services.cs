@@ -124,11 +124,12 @@ namespace UnityEngine
             return values;
         }
 
+        /// <summary>A null key reaches the native store as an empty string.</summary>
         private static T Get<T>(string key, T defaultValue)
         {
             lock (sync)
             {
-                return Values().TryGetValue(key, out object v) && v is T t ? t : defaultValue;
+                return Values().TryGetValue(key ?? string.Empty, out object v) && v is T t ? t : defaultValue;
             }
         }
 
@@ -136,7 +137,7 @@ namespace UnityEngine
         {
             lock (sync)
             {
-                Values()[key] = value;
+                Values()[key ?? string.Empty] = value;
             }
         }
 
