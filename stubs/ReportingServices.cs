@@ -1,5 +1,6 @@
 // Stand-ins for the app's outside services that only report what they are asked: Flurry analytics (FlurrySDK),
-// NativeShare, and Android notifications (Unity.Notifications.Android), which keeps scheduled notifications by id.
+// NativeShare, and Android notifications (Unity.Notifications.Android), which keeps scheduled notifications by id in
+// the data folder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,32 +96,51 @@ namespace Unity.Notifications.Android
         public string Description { get; set; }
     }
 
+    /// <summary>Keeps the scheduled notifications by id in a file in the data folder, as the device keeps them across starts.</summary>
     public static class AndroidNotificationCenter
     {
-        public static readonly Dictionary<int, AndroidNotification> Scheduled = new Dictionary<int, AndroidNotification>();
-        private static readonly HashSet<string> channels = new HashSet<string>();
-        private static int nextId = 1;
+        private static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, "notifications.txt");
 
-        public static void RegisterNotificationChannel(AndroidNotificationChannel channel)
+        public static Dictionary<int, string> Scheduled()
         {
-            channels.Add(channel.Id);
-            Host.Print("notification channel registered: " + channel.Id);
+            var scheduled = new Dictionary<int, string>();
+            if (!System.IO.File.Exists(FilePath)) return scheduled;
+            foreach (string line in System.IO.File.ReadAllLines(FilePath))
+            {
+                string[] parts = line.Split('\t', 2);
+                scheduled[int.Parse(parts[0])] = parts[1];
+            }
+            return scheduled;
         }
+
+        private static void Save(Dictionary<int, string> scheduled)
+        {
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllLines(FilePath, scheduled.Select(n => n.Key + "\t" + n.Value));
+        }
+
+        public static void RegisterNotificationChannel(AndroidNotificationChannel channel) =>
+            Host.Print("notification channel registered: " + channel.Id);
 
         public static int SendNotification(AndroidNotification notification, string channelId)
         {
-            int id = nextId++;
-            Scheduled[id] = notification;
-            Host.Print("notification " + id + " scheduled on " + channelId + " for " + notification.FireTime.ToString("yyyy-MM-dd HH:mm") + ": " + notification.Title + " / " + notification.Text);
+            Dictionary<int, string> scheduled = Scheduled();
+            int id = scheduled.Count == 0 ? 1 : scheduled.Keys.Max() + 1;
+            scheduled[id] = notification.FireTime.ToString("yyyy-MM-dd HH:mm") + " on " + channelId + ": " + notification.Title + " / " + notification.Text;
+            Save(scheduled);
+            Host.Print("notification " + id + " scheduled for " + scheduled[id]);
             return id;
         }
 
         public static NotificationStatus CheckScheduledNotificationStatus(int id) =>
-            Scheduled.ContainsKey(id) ? NotificationStatus.Scheduled : NotificationStatus.Unknown;
+            Scheduled().ContainsKey(id) ? NotificationStatus.Scheduled : NotificationStatus.Unknown;
 
         public static void CancelNotification(int id)
         {
-            if (Scheduled.Remove(id)) Host.Print("notification " + id + " cancelled");
+            Dictionary<int, string> scheduled = Scheduled();
+            if (!scheduled.Remove(id)) return;
+            Save(scheduled);
+            Host.Print("notification " + id + " cancelled");
         }
     }
 }

@@ -91,6 +91,7 @@ namespace Tests
             SetStatic(typeof(Purchaser), "m_StoreController", null);
             SetStatic(typeof(Purchaser), "m_StoreExtensionProvider", null);
             Purchaser.kProducts.Clear();
+            SetStatic(typeof(launchpadunity.Assets.Scripts.View.ViewController), "lastTimeInterstitialShowed", DateTime.Now - TimeSpan.FromDays(100500));
             Scenes.Register();
         }
 
