@@ -175,8 +175,11 @@ namespace Example
 
             GameObject player = Make("AudioPlayer", play);
             AudioSource source = player.AddComponent<AudioSource>();
-            AudioPlayerScript audio = PlayerViews(player);
-            player.transform.Find("PlayPause").GetComponent<PlayPauseButtonScript>().monitoringAudioSource = source;
+            PlayerViews(player);
+            var playPause = player.transform.Find("PlayPause").GetComponent<PlayPauseButtonScript>();
+            playPause.monitoringAudioSource = source;
+            playPause.onPause = Event(source.Stop);
+            Label("PlayButton", player.transform, "Play").gameObject.AddComponent<Button>().onClick.AddListener(player.AddComponent<PlayRecordScript>().OnPlayBtnPress);
             script.audioPlayer = player;
 
             GameObject input = Make("NameInput", play);
@@ -209,7 +212,6 @@ namespace Example
             close.recDialogGO = dialog;
             close.ViewController = vc;
             close.onClickCustom = Event(() => dialog.SetActive(false));
-            close.onClickCustom.AddListener(audio.Stop);
             close.onClickCustom.AddListener(() => save.SetActive(true));
             close.onClickCustom.AddListener(() => save.GetComponent<SaveButtonColorScript>().SetColorMode(false));
             script.RecDialogXScriptGO = x;

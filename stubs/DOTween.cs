@@ -83,7 +83,7 @@ namespace DG.Tweening
         internal override bool TargetAlive => target;
         internal override void Capture() => start = getter();
         internal override float Distance => (float)Math.Sqrt(start.Zip(end, (a, b) => (b - a) * (b - a)).Sum());
-        internal override void Apply(float t) => setter(start.Zip(end, (a, b) => a + (b - a) * t).ToArray());
+        internal override void Apply(float t) => setter(t >= 1 ? end : t <= 0 ? start : start.Zip(end, (a, b) => a + (b - a) * t).ToArray());
     }
 
     public static class DOTween

@@ -104,6 +104,8 @@ namespace UnityEngine
             position = 0;
         }
 
+        private void OnDisable() => playing = false;
+
         public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
 
         internal static void AdvanceAll(float deltaTime)
