@@ -29,6 +29,8 @@ namespace Example
 
             Console.WriteLine("data folder: " + Application.persistentDataPath);
             Host.Start(0);
+            Host.Frame(FRAME);
+            Host.Focus(true);
             var clock = Stopwatch.StartNew();
             double next = 0, waitUntil = 0;
             while (true)

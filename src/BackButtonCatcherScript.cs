@@ -6,7 +6,7 @@ using UnityEngine.Events;
 /// </summary>
 public class BackButtonCatcherScript : MonoBehaviour
 {
-    public UnityEvent exitAction = new UnityEvent();
+    public UnityEvent exitAction;
 
     void Update()
     {

@@ -10,7 +10,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using NAudio.Wave;
 using UnityEngine;
 
 namespace FMOD
@@ -19,6 +18,7 @@ namespace FMOD
     {
         OK,
         ERR_FILE_NOTFOUND = 18,
+        ERR_FORMAT = 19,
         ERR_INVALID_HANDLE = 30,
         ERR_INVALID_PARAM = 31,
     }
@@ -190,7 +190,7 @@ namespace FMOD
             if (mixer == null) return RESULT.ERR_INVALID_HANDLE;
             if (!File.Exists(name)) return RESULT.ERR_FILE_NOTFOUND;
             sound.data = SoundData.FromWav(name, mode);
-            return RESULT.OK;
+            return sound.data == null ? RESULT.ERR_FORMAT : RESULT.OK;
         }
 
         public RESULT playSound(Sound sound, ChannelGroup channelgroup, bool paused, out Channel channel)
@@ -400,22 +400,18 @@ namespace FMOD
         public bool loop;
         public volatile bool released;
 
+        /// <summary>The sound of a WAV file, or null when the file holds no samples it can read.</summary>
         public static SoundData FromWav(string path, MODE mode)
         {
-            using var reader = new WaveFileReader(path);
-            ISampleProvider provider = reader.ToSampleProvider();
-            var all = new List<float>();
-            var buffer = new float[8192];
-            int n;
-            while ((n = provider.Read(buffer, 0, buffer.Length)) > 0) all.AddRange(buffer.Take(n));
-            int channels = reader.WaveFormat.Channels;
+            AudioClip clip = AudioClip.FromWav(Path.GetFileName(path), File.ReadAllBytes(path));
+            if (clip.samples == 0) return null;
             return new SoundData
             {
-                name = Path.GetFileName(path),
-                samples = all.ToArray(),
-                channels = channels,
-                rate = reader.WaveFormat.SampleRate,
-                frames = (uint)(all.Count / channels),
+                name = clip.name,
+                samples = clip.data,
+                channels = clip.channels,
+                rate = clip.frequency,
+                frames = (uint)clip.samples,
                 loop = (mode & MODE.LOOP_NORMAL) != 0,
             };
         }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using launchpadunity.Assets.Scripts.Model.Pad;
@@ -30,14 +29,6 @@ namespace Tests
         {
             Host.Pointer(view.gameObject, true);
             Host.Pointer(view.gameObject, false);
-        }
-
-        /// <summary>A number that the audio stand-in shows, as "NAME ... KEY=VALUE" or "NAME: ... KEY VALUE".</summary>
-        private static float Audio(string pattern)
-        {
-            Match m = Regex.Match(FMOD.Mixer.Describe(), pattern);
-            Assert.True(m.Success, pattern + " in\n" + FMOD.Mixer.Describe());
-            return float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
         }
 
         [Fact]
@@ -77,7 +68,7 @@ namespace Tests
             Host.Pointer(shot.gameObject, true);
             Player.Frames(1);
 
-            Assert.True(Audio(@"channel dh_shot_1\.wav: volume 1 at (\d+) ms") < 50);
+            Assert.True(Player.Audio(@"channel dh_shot_1\.wav: volume 1 at (\d+) ms") < 50);
             Assert.Equal(shot.activeColor, shot.GetComponent<Image>().color);
 
             Host.Pointer(shot.gameObject, false);
@@ -107,13 +98,13 @@ namespace Tests
                 Player.Frames(2);
                 Assert.Equal(fx[i].activeColor, fx[i].GetComponent<Image>().color);
                 if (expected[i] != null && expected[i].EndsWith(")")) Assert.True(Player.Printed(expected[i]), expected[i]);
-                if (fx[i].pad is PitchPad) Assert.Equal(1.5f, Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
-                if (fx[i].pad is FilterPad) Assert.InRange(Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 800, 21000);
+                if (fx[i].pad is PitchPad) Assert.Equal(1.5f, Player.Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
+                if (fx[i].pad is FilterPad) Assert.InRange(Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 800, 21000);
                 Host.Pointer(fx[i].gameObject, false);
                 Player.Frames(2);
                 if (expected[i] != null && expected[i].EndsWith(")")) Assert.True(Player.Printed(expected[i].Split(" on ")[0] + " off"));
             }
-            Assert.Equal(1f, Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
+            Assert.Equal(1f, Player.Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
 
             Player.Tap("Canvas/FxButton");
             Player.Frames(1);
@@ -134,7 +125,7 @@ namespace Tests
 
             Input.mousePosition = new Vector3(1400, 50, 0);
             Player.Frames(1);
-            Assert.Equal(22000f, Audio(@"LOWPASS \(cutoff=([\d.]+), resonance=1\)"));
+            Assert.Equal(22000f, Player.Audio(@"LOWPASS \(cutoff=([\d.]+), resonance=1\)"));
             Assert.False(Player.Find("Canvas/XYZone/Dot").activeSelf);
 
             Input.Touching = false;
@@ -150,8 +141,8 @@ namespace Tests
             Player.Get<Slider>("Canvas/MixerFilters/ChannelFilter(Clone)#1").value = -0.5f;
             Player.Frames(1);
 
-            Assert.Equal(0.5f, Audio(@"masterChannelGroup: volume ([\d.]+)"), 3);
-            Assert.Equal(0.25f, Audio(@"channelGroup1: volume ([\d.]+)"), 3);
+            Assert.Equal(0.5f, Player.Audio(@"masterChannelGroup: volume ([\d.]+)"), 3);
+            Assert.Equal(0.25f, Player.Audio(@"channelGroup1: volume ([\d.]+)"), 3);
             Assert.Equal(-0.05f, vc.channelFilterValuesOld[0], 3);
             Player.Seconds(1.5f);
             Assert.InRange(vc.channelFilterValuesOld[0], -0.5f, -0.49f);
@@ -199,16 +190,16 @@ namespace Tests
         {
             int id = engine.StartFilter(800, true);
             Player.Frames(1);
-            float first = Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)");
+            float first = Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)");
             Assert.InRange(first, 20000, 21999);
             Player.Seconds(3);
-            Assert.InRange(Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 800, 810);
+            Assert.InRange(Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 800, 810);
 
             engine.StopFilter(id);
             Player.Frames(1);
-            Assert.InRange(Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 1000, 2500);
+            Assert.InRange(Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 1000, 2500);
             Player.Seconds(3);
-            Assert.InRange(Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 21900, 22000);
+            Assert.InRange(Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 21900, 22000);
         }
 
         [Fact]
@@ -221,7 +212,7 @@ namespace Tests
             Player.Frames(1);
             Assert.Equal(8, Regex.Matches(FMOD.Mixer.Describe(), "looping 0-12[45] ms").Count);
             Player.Seconds(0.5f);
-            Assert.InRange(Audio(@"dh_loop_a1\.wav: volume 1 at (\d+) ms"), 0, 125);
+            Assert.InRange(Player.Audio(@"dh_loop_a1\.wav: volume 1 at (\d+) ms"), 0, 125);
 
             engine.StopStutter(id);
             Player.Frames(1);

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Example;
 using UnityEngine;
@@ -136,6 +137,16 @@ namespace Tests
         }
 
         public static void Click(string path) => Get<UnityEngine.UI.Button>(path).onClick.Invoke();
+
+        /// <summary>A number the audio stand-in shows, the first group of the pattern.</summary>
+        public static float Audio(string pattern)
+        {
+            Match m = Regex.Match(FMOD.Mixer.Describe(), pattern);
+            Assert.True(m.Success, pattern + " in\n" + FMOD.Mixer.Describe());
+            return float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public static float MasterVolume() => Audio(@"masterChannelGroup: volume ([\d.E-]+)");
 
         public static bool Printed(string text) => Host.Printed.Any(line => line != null && line.Contains(text));
 

@@ -1,7 +1,5 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using GDPR;
 using launchpadunity.Assets.Encoder;
 using launchpadunity.Assets.Scripts.Model.Pad;
@@ -45,9 +43,6 @@ namespace Tests
             Player.Click(DIALOG + "/SaveButton");
             Player.Until(() => Player.Find(DIALOG + "/ShareButton").activeSelf);
         }
-
-        private static float MasterVolume() => float.Parse(
-            Regex.Match(FMOD.Mixer.Describe(), @"masterChannelGroup: volume ([\d.E-]+)").Groups[1].Value, CultureInfo.InvariantCulture);
 
         [Fact]
         public void RecordingTakesTheMixIntoTheDialogAndSavesIt()
@@ -131,7 +126,7 @@ namespace Tests
             Assert.Equal("01:15", Player.Get<Text>(ROW + "/SongLength").text);
             Assert.False(Player.Find("Canvas/RecordsList(Clone)/NoTracks").activeSelf);
             Player.Seconds(1);
-            Assert.True(MasterVolume() < 0.01f);
+            Assert.True(Player.MasterVolume() < 0.01f);
 
             Player.Tap(ROW + "/PlayPause");
             AudioSource global = Player.Get<AudioSource>("Canvas/RecordsList(Clone)/GlobalAudio");
@@ -155,7 +150,7 @@ namespace Tests
             Input.PressKey(KeyCode.Escape);
             Player.Seconds(1);
             Assert.Null(Host.Find("Canvas/RecordsList(Clone)"));
-            Assert.True(MasterVolume() > 0.99f);
+            Assert.True(Player.MasterVolume() > 0.99f);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using GDPR;
 using GoogleMobileAds.Api;
 using launchpadunity.Assets.Scripts.View;
@@ -32,9 +31,6 @@ namespace Tests
         private static string Layout(int card) =>
             new[] { "layoutDownload", "layoutUse", "layoutBuy", "layoutRewarded" }.Single(l => Player.Find(CARDS + card + "/" + l).activeSelf);
 
-        private static float MasterVolume() => float.Parse(
-            Regex.Match(FMOD.Mixer.Describe(), @"masterChannelGroup: volume ([\d.E-]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-
         [Fact]
         public void StoreShowsACardPerPresetInItsStateAndUseReloadsThePadScreen()
         {
@@ -46,7 +42,7 @@ namespace Tests
             OpenStore();
             Player.Seconds(1);
 
-            Assert.True(MasterVolume() < 0.01f);
+            Assert.True(Player.MasterVolume() < 0.01f);
             Assert.Equal(new[] { "layoutUse", "layoutUse", "layoutBuy", "layoutRewarded" }, Enumerable.Range(1, 4).Select(Layout));
             Assert.True(Player.Find(CARDS + "1/layoutSelected").activeSelf);
             Assert.False(Player.Find(CARDS + "2/layoutSelected").activeSelf);
@@ -57,7 +53,7 @@ namespace Tests
             Player.Click("Canvas/PresetManager/ExitButton");
             Player.Seconds(1);
             Assert.False(Player.Find("Canvas/PresetManager").activeSelf);
-            Assert.True(MasterVolume() > 0.99f);
+            Assert.True(Player.MasterVolume() > 0.99f);
 
             Player.Click("Canvas/PresetButton");
             Player.Seconds(0.5f);

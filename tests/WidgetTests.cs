@@ -1,9 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using GDPR;
-using launchpadunity.Assets.Scripts.View;
 using UnityEngine;
 using UnityEngine.UI;
 using Your.Namespace.Here18Aug02124958623.Grids;

@@ -136,6 +136,11 @@ namespace UnityEngine
         {
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObjectValue = this;
+            // As Unity's serializer does, every public event field starts as an empty event.
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null) f.SetValue(component, Activator.CreateInstance(f.FieldType));
+            }
             components.Add(component);
             if (!Host.building && InScene && activeInHierarchy) Host.Wake(component);
             return component;
