@@ -117,7 +117,7 @@ namespace Tests
             var back = new float[samples.Length];
             Assert.Equal(samples.Length, reader.ToSampleProvider().Read(back, 0, back.Length));
             for (int i = 0; i < samples.Length; i += 997) Assert.Equal(samples[i], back[i], 3);
-            Assert.Equal(100f, progress.Values[^1]);
+            Assert.Equal((0f, 100f), (progress.Values[0], progress.Values[^1]));
         }
     }
 }

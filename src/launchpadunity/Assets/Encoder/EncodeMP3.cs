@@ -5,7 +5,8 @@ namespace launchpadunity.Assets.Encoder
 {
     /// <summary>
     /// No MP3 encoder can be had here: convert writes the samples as a 16-bit PCM WAV to path + ".wav",
-    /// the name ViewController.SaveRecord records off Android. The bitrate is not used.
+    /// the name ViewController.SaveRecord records off Android, and reports progress from 0 to 100. The bitrate is
+    /// not used.
     /// </summary>
     public class EncodeMP3
     {
@@ -17,12 +18,11 @@ namespace launchpadunity.Assets.Encoder
             {
                 for (int offset = 0; offset < samples.Length; offset += CHUNK)
                 {
-                    int count = Math.Min(CHUNK, samples.Length - offset);
-                    writer.WriteSamples(samples, offset, count);
                     if (progressListener != null)
                     {
-                        progressListener.OnProgressChanged(100f * (offset + count) / samples.Length);
+                        progressListener.OnProgressChanged(100f * offset / samples.Length);
                     }
+                    writer.WriteSamples(samples, offset, Math.Min(CHUNK, samples.Length - offset));
                 }
             }
 
