@@ -48,6 +48,7 @@ namespace Tests
             Assert.Equal(Grey, Player.Get<Image>("Canvas/RecordsButton/Icon").color);
             Assert.Equal(Grey, Player.Get<Text>("Canvas/PresetButton/Text").color);
             Player.Tap("Canvas/RecordButton");
+            Player.Until(() => Player.Find(DIALOG).activeInHierarchy);
             Player.Seconds(1.1f);
             Assert.True(Player.Printed("flurry event: record. stopped"));
             Assert.Equal(Color.white, Player.Get<Image>("Canvas/RecordsButton/Icon").color);
