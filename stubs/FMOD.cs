@@ -110,18 +110,14 @@ namespace FMOD
 
     public struct ADVANCEDSETTINGS
     {
-        public int maxMPEGCodecs;
         public int maxADPCMCodecs;
-        public int maxXMACodecs;
         public int maxVorbisCodecs;
-        public int maxAT9Codecs;
         public int maxFADPCMCodecs;
         public int ASIONumChannels;
     }
 
     public struct DSP_METERING_INFO
     {
-        public int numsamples;
         public float[] peaklevel;
         public float[] rmslevel;
         public short numchannels;
@@ -136,7 +132,6 @@ namespace FMOD
 
     public struct DSP_DESCRIPTION
     {
-        public uint pluginsdkversion;
         public char[] name;
         public uint version;
         public int numinputbuffers;

@@ -61,8 +61,6 @@ namespace Com.TheFallenGames.OSA.Core
         private readonly List<TItemViewsHolder> holders = new List<TItemViewsHolder>();
 
         public TParams Parameters => _Params;
-        public int VisibleItemsCount => holders.Count;
-        public TItemViewsHolder GetItemViewsHolder(int index) => holders[index];
 
         protected virtual void Start()
         {

@@ -78,9 +78,6 @@ namespace UnityEngine
         public static Color grey => new Color(0.5f, 0.5f, 0.5f);
         public static Color magenta => new Color(1, 0, 1);
 
-        public static Color Lerp(Color x, Color y, float t) =>
-            new Color(Mathf.Lerp(x.r, y.r, t), Mathf.Lerp(x.g, y.g, t), Mathf.Lerp(x.b, y.b, t), Mathf.Lerp(x.a, y.a, t));
-
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
