@@ -88,8 +88,7 @@ namespace Tests
 
             string[] expected =
             {
-                "fmod: ECHO on (delay=250, feedback=50, wetlevel=-4.436)", "fmod: FLANGE on (mix=50, depth=1, rate=0.5)", null,
-                "fmod: LOWPASS_SIMPLE", null, "fmod: TREMOLO on (frequency=8)", "fmod: DISTORTION on (level=0.7)",
+                "fmod: ECHO on (delay=250, feedback=50, wetlevel=-4.436)", "fmod: FLANGE on (mix=50, depth=1, rate=0.5)", null, null, null, "fmod: TREMOLO on (frequency=8)", "fmod: DISTORTION on (level=0.7)",
             };
             for (int i = 0; i < fx.Length; i++)
             {
@@ -97,12 +96,12 @@ namespace Tests
                 Host.Pointer(fx[i].gameObject, true);
                 Player.Frames(2);
                 Assert.Equal(fx[i].activeColor, fx[i].GetComponent<Image>().color);
-                if (expected[i] != null && expected[i].EndsWith(")")) Assert.True(Player.Printed(expected[i]), expected[i]);
+                if (expected[i] != null) Assert.True(Player.Printed(expected[i]), expected[i]);
                 if (fx[i].pad is PitchPad) Assert.Equal(1.5f, Player.Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
                 if (fx[i].pad is FilterPad) Assert.InRange(Player.Audio(@"LOWPASS_SIMPLE \(cutoff=([\d.]+)\)"), 800, 21000);
                 Host.Pointer(fx[i].gameObject, false);
                 Player.Frames(2);
-                if (expected[i] != null && expected[i].EndsWith(")")) Assert.True(Player.Printed(expected[i].Split(" on ")[0] + " off"));
+                if (expected[i] != null) Assert.True(Player.Printed(expected[i].Split(" on ")[0] + " off"));
             }
             Assert.Equal(1f, Player.Audio(@"masterChannelGroup: volume [\d.]+ pitch ([\d.]+)"));
 
