@@ -32,7 +32,7 @@ namespace Example
             Host.Frame(FRAME);
             Host.Focus(true);
             var clock = Stopwatch.StartNew();
-            double next = 0, waitUntil = 0;
+            double next = 0, waitUntil = 0, last = 0;
             while (true)
             {
                 if (clock.Elapsed.TotalSeconds >= waitUntil && commands.TryTake(out string command))
@@ -48,8 +48,10 @@ namespace Example
                     continue;
                 }
                 if (commands.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil) break;
-                Host.Frame(FRAME);
-                next += FRAME;
+                double now = clock.Elapsed.TotalSeconds;
+                Host.Frame((float)(now - last));
+                last = now;
+                next = Math.Max(next + FRAME, now);
                 int sleep = (int)((next - clock.Elapsed.TotalSeconds) * 1000);
                 if (sleep > 0) Thread.Sleep(sleep);
             }

@@ -116,6 +116,11 @@ namespace Tests
         [Fact]
         public void RecordsListPlaysSeeksSharesAndDeletesItsRows()
         {
+            Host.Quit();
+            Player.Fresh();
+            PlayerPrefs.SetInt(GDPRHelper.GDPR_RESULT_ID, GDPRHelper.RES_IS_GDPR);
+            Player.StartToPadScreen();
+            Assert.True(Player.Find("Canvas/GdprPanel").activeSelf);
             var tone = new float[2 * 44100 * 75];
             for (int i = 0; i < tone.Length; i++) tone[i] = (float)System.Math.Sin(i * 0.05) * 0.5f;
             EncodeMP3.convert(tone, Path.Combine(Records, "Jam.mp3"), 192, 44100, 2, null);

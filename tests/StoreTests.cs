@@ -83,6 +83,14 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Player.DataPath, "PresetsData", "td_shot_2.wav")));
             Assert.True(Player.Printed("downloading ZIP backup"));
 
+            File.Delete(Path.Combine(Player.DataPath, "PresetsData", "td_loop_1.wav"));
+            Host.Quit();
+            Player.Restart();
+            OpenStore();
+            Player.Click(CARDS + "2/layoutDownload/ButtonMain");
+            Player.Until(() => Layout(2) == "layoutUse");
+            Assert.True(File.Exists(Path.Combine(Player.DataPath, "PresetsData", "td_loop_1.wav")));
+
             Player.Serve("cdn.padsampler.example/zips/chill_waves.zip", Player.SampleZip("cw_loop_1.wav", "cw_loop_2.wav", "cw_shot_1.wav", "cw_shot_2.wav"));
             Player.ClearPrinted();
             Player.Click(CARDS + "4/layoutDownload/ButtonMain");
@@ -136,6 +144,7 @@ namespace Tests
         [Fact]
         public void RewardedAdsUnlockAPresetOneRewardAtATime()
         {
+            PlayerPrefs.SetInt(GDPRHelper.GDPR_RESULT_ID, GDPRHelper.RES_IS_GDPR);
             OpenStore();
 
             Player.Click(CARDS + "4/layoutRewarded/ButtonMain");
@@ -143,6 +152,7 @@ namespace Tests
             Assert.True(Player.Find("Canvas/Toast").activeSelf);
             Assert.Equal("x2", Player.Get<TMPro.TextMeshProUGUI>(CARDS + "4/layoutRewarded/textRewardedCounter").text);
 
+            Player.Click("Canvas/GdprPanel/Agree");
             for (int left = 1; left >= 0; left--)
             {
                 Ad.All.OfType<RewardedAd>().Last().MarkLoaded();

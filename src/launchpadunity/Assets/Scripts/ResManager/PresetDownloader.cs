@@ -153,7 +153,7 @@ namespace launchpadunity.Assets.Scripts.ResManager
                 {
                     Debug.Log("zipentry: "+zipEntry.FileName);
                                       
-                    zipEntry.Extract(Path.Combine(Application.persistentDataPath, "PresetsData"));
+                    zipEntry.Extract(Path.Combine(Application.persistentDataPath, "PresetsData"), ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             File.Delete(filename);

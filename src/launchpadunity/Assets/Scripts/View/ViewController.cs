@@ -253,8 +253,8 @@ namespace launchpadunity.Assets.Scripts.View
                 return;
             }
 
-            // rewardedAd is only created once consent has resolved; before that this line throws.
-            if (rewardedAd.IsLoaded())
+            // rewardedAd is only created once consent has resolved; before that it counts as not loaded.
+            if (rewardedAd != null && rewardedAd.IsLoaded())
             {
                 Debug.Log("Showing Rewarded");
                 rewardedAd.Show();
@@ -650,7 +650,7 @@ namespace launchpadunity.Assets.Scripts.View
 
         public bool ShowInterstitial()
         {
-            if (IsAdsRemoved())
+            if (IsAdsRemoved() || interstitial == null)
             {
                 return false;
             }
