@@ -34,9 +34,9 @@ namespace Tests
         [Fact]
         public void StoreShowsACardPerPresetInItsStateAndUseReloadsThePadScreen()
         {
+            Directory.CreateDirectory(Path.Combine(Player.DataPath, "PresetsData"));
             foreach (string name in new[] { "td_loop_1.wav", "td_loop_2.wav", "td_shot_1.wav", "td_shot_2.wav" })
             {
-                Directory.CreateDirectory(Path.Combine(Player.DataPath, "PresetsData"));
                 File.Copy(Path.Combine(Application.streamingAssetsPath, "PresetsData", "dh_shot_1.wav"), Path.Combine(Player.DataPath, "PresetsData", name));
             }
             OpenStore();
