@@ -279,7 +279,11 @@ namespace UnityEngine
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public void Rotate(Vector3 eulers) => eulerAngles = eulerAngles + eulers;
+        public void Rotate(Vector3 eulers)
+        {
+            Vector3 e = eulerAngles + eulers;
+            eulerAngles = new Vector3((e.x % 360 + 360) % 360, (e.y % 360 + 360) % 360, (e.z % 360 + 360) % 360);
+        }
 
         internal IEnumerable<Transform> Tree()
         {
