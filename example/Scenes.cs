@@ -212,8 +212,6 @@ namespace Example
             close.recDialogGO = dialog;
             close.ViewController = vc;
             close.onClickCustom = Event(() => dialog.SetActive(false));
-            close.onClickCustom.AddListener(() => save.SetActive(true));
-            close.onClickCustom.AddListener(() => save.GetComponent<SaveButtonColorScript>().SetColorMode(false));
             script.RecDialogXScriptGO = x;
             dialog.SetActive(false);
             return dialog;

@@ -29,7 +29,7 @@ public class LoadingSceneMainScript : MonoBehaviour {
     /// These flags are written by the worker thread and read in Update. Start resets them, so
     /// reopening the scene starts from a clean state.
     /// </summary>
-    static bool isReady = false;
+    static volatile bool isReady = false;
     static bool waitingForTasks = false;
 
     List<LoadingTask> loadingTasks = new List<LoadingTask>();

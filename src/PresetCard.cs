@@ -349,7 +349,7 @@ public class PresetCard : MonoBehaviour
 
     public void OnRewardedBtnPressed()
     {
-        Flurry.LogEvent("preset manager. preset selected");
+        Flurry.LogEvent("preset manager. rewarded video btn pressed");
 
 
         var t = transform.Find("layoutRewarded").Find("ButtonMain").DOScale(0.9f, 0.1f).SetLoops(2, LoopType.Yoyo);

@@ -60,7 +60,7 @@ public class RecDialogXScript : MonoBehaviour, IPointerDownHandler, IDDialogList
                 StartCoroutine(ActionCoroutine(0));
             }
         } else {
-            FlurrySDK.Flurry.LogEvent("record. x btn pressed");
+            FlurrySDK.Flurry.LogEvent("record. unsaved dialog showed");
             recDialogGO.GetComponent<RecordDialogScript>().ShowNotSavedWarningDialog();
         }
     }

@@ -52,6 +52,9 @@ public class RecordDialogScript : MonoBehaviour, OnSaveingFinishedListener, Savi
         playRecDialog.SetActive(true);
 
         SharingBtn.SetActive(false);
+        // A new take can be saved again, even after an earlier one was.
+        SaveButtonGO.SetActive(true);
+        SaveButtonGO.GetComponent<SaveButtonColorScript>().SetColorMode(false);
 
         isSaved = false;
         audioPlayer.GetComponent<AudioPlayerScript>().LoadTrack(clip, trackName);

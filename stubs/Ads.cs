@@ -1,5 +1,6 @@
 // Stand-in for Google Mobile Ads (GoogleMobileAds.Api): prints what is requested; no ad is ever loaded unless a
-// test's own call loads one (MarkLoaded); Show raises the ad's events (a rewarded ad: reward, then closed).
+// test's own call loads one (MarkLoaded); Show raises the ad's events on the next frame (a rewarded ad: reward, then
+// closed; an interstitial: closed).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,7 +100,12 @@ namespace GoogleMobileAds.Api
     {
         public InterstitialAd(string adUnitId) : base("interstitial", adUnitId) { }
 
-        public void Show() => TakeShown();
+        public event EventHandler<EventArgs> OnAdClosed;
+
+        public void Show()
+        {
+            if (TakeShown()) Host.Later(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+        }
     }
 
     public class RewardedAd : Ad

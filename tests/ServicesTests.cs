@@ -70,6 +70,13 @@ namespace Tests
 
             Assert.True(Player.Find("Canvas/GdprPanel").activeSelf);
             Assert.False(PlayerPrefs.HasKey(GDPRHelper.GDPR_RESULT_ID));
+
+            Player.Serve("ip-api.com/json", System.Text.Encoding.UTF8.GetBytes("{\"status\":\"fail\",\"message\":\"reserved range\"}"));
+            Restart();
+            Player.Until(() => Player.Printed("GDPR is defined"));
+            Player.Frames(1);
+            Assert.True(Player.Find("Canvas/GdprPanel").activeSelf);
+            Assert.False(PlayerPrefs.HasKey(GDPRHelper.GDPR_RESULT_ID));
         }
 
         [Fact]
@@ -77,11 +84,16 @@ namespace Tests
         {
             PlayerPrefs.SetInt(GDPRHelper.GDPR_RESULT_ID, GDPRHelper.RES_NOT_GDPR);
             Player.StartToPadScreen();
-            Ad.All.OfType<InterstitialAd>().Last().MarkLoaded();
+            InterstitialAd shown = Ad.All.OfType<InterstitialAd>().Last();
+            shown.MarkLoaded();
 
+            Player.ClearPrinted();
             Player.Click("Canvas/RecordsButton");
             Assert.True(Player.Printed("ads: interstitial shown"));
+            Assert.False(shown.Destroyed);
+            Assert.False(Player.Printed("ads: interstitial requested"));
             Player.Seconds(0.6f);
+            Assert.True(Player.Printed("ads: interstitial requested (npa=0)"));
             Assert.NotNull(Host.Find("Canvas/RecordsList(Clone)"));
             Ad.All.OfType<InterstitialAd>().Last().MarkLoaded();
             Player.ClearPrinted();

@@ -77,6 +77,13 @@ namespace Tests
             Assert.Equal("layoutDownload", Layout(2));
 
             Directory.CreateDirectory(Path.Combine(Player.WebRoot, "google.com"));
+            Player.Serve("cdn.padsampler.example/zips/techno_drive.zip", System.Text.Encoding.UTF8.GetBytes("<html>moved</html>"));
+            Player.Click(CARDS + "2/layoutDownload/ButtonMain");
+            Player.Until(() => Player.Get<Text>("Canvas/PresetManager/NetNotification").text.Length > 0);
+            Assert.Empty(Directory.GetFiles(Player.DataPath, "*.zip"));
+            Assert.Equal("layoutDownload", Layout(2));
+            File.Delete(Path.Combine(Player.WebRoot, "cdn.padsampler.example/zips/techno_drive.zip"));
+
             Player.Serve("mirror.padsampler.example/zips/techno_drive.zip", Player.SampleZip("td_loop_1.wav", "td_loop_2.wav", "td_shot_1.wav", "td_shot_2.wav"));
             Player.Click(CARDS + "2/layoutDownload/ButtonMain");
             Player.Until(() => Layout(2) == "layoutUse");

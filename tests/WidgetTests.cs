@@ -79,6 +79,11 @@ namespace Tests
             Assert.NotEqual(1f, Player.Find("Canvas/RecordsButton").transform.localScale.x);
             Player.Seconds(2);
             Assert.Equal(new Vector3(1, 1, 1), Player.Find("Canvas/RecordsButton").transform.localScale);
+
+            Player.Tap("Canvas/RecordButton");
+            Player.Seconds(0.3f);
+            Player.Tap("Canvas/RecordButton");
+            Player.Until(() => Player.Find(DIALOG).activeInHierarchy);
             Assert.Equal(Color.white, Player.Get<Image>(DIALOG + "/SaveButton").color);
             Assert.True(Player.Find(DIALOG + "/SaveButton").activeSelf);
         }

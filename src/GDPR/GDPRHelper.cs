@@ -41,9 +41,12 @@ namespace GDPR {
                 Debug.Log("GDPR is defined"); 
                 string text = www.downloadHandler.text;
                 var jsonObj = JObject.Parse(text); ;
-                string countryCode = jsonObj.GetValue("countryCode").ToString();
+                string countryCode = (string)jsonObj.GetValue("countryCode");
 
-                if (System.Linq.Enumerable.Contains(countries, countryCode)) {
+                // A failed lookup has no country code and counts as GDPR, as no answer does.
+                if (countryCode == null) {
+                    OnGDPRResult(RES_IS_GDPR);
+                } else if (System.Linq.Enumerable.Contains(countries, countryCode)) {
                     PlayerPrefs.SetInt(GDPR_RESULT_ID, RES_IS_GDPR);
                     PlayerPrefs.Save();
                     OnGDPRResult(RES_IS_GDPR);

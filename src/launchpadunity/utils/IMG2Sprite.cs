@@ -5,8 +5,7 @@ namespace launchpadunity.utils {
     public class IMG2Sprite
     {
         /// <summary>
-        /// The pivot is bottom-left. A missing or unreadable file makes LoadTexture return null,
-        /// and reading its width then throws.
+        /// The pivot is bottom-left. A missing or unreadable file gives no sprite (null).
         /// </summary>
         public static Sprite LoadNewSprite(string FilePath, float PixelsPerUnit = 100.0f) {
 
@@ -14,6 +13,8 @@ namespace launchpadunity.utils {
 
             Sprite NewSprite;
             Texture2D SpriteTexture = LoadTexture(FilePath);
+            if (SpriteTexture == null)
+                return null;
             NewSprite = Sprite.Create(SpriteTexture, new Rect(0, 0, SpriteTexture.width, SpriteTexture.height), new Vector2(0, 0), PixelsPerUnit);
 
             return NewSprite;

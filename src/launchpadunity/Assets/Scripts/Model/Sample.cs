@@ -1,4 +1,5 @@
 using System.IO;
+using launchpadunity.Assets.Scripts.ResManager;
 using UnityEngine;
 
 namespace launchpadunity.Assets.Scripts.Model
@@ -15,8 +16,7 @@ namespace launchpadunity.Assets.Scripts.Model
         /// <returns>Just name.wav!!!</returns>
         public string GetShortFilename()
         {
-            string[] parts = Url.Split('/');
-            return parts[parts.Length - 1];
+            return ResourceManager.GetShortNameFromUrl(Url);
         }
 
         /// <returns>name in persistent data folder</returns>

@@ -97,13 +97,13 @@ namespace launchpadunity.Assets.Scripts.ResManager
             {
                 slider.value = 1f;
                 
-                ExtractArchiveAndDelete(www.bytes, preset);
+                bool isExtracted = ExtractArchiveAndDelete(www.bytes, preset);
 
                 if (downloadMasterQueue.Contains(preset))
                 {
                     downloadMasterQueue.Remove(preset);
                 }
-                onDownloadFinished(true);
+                onDownloadFinished(isExtracted);
 
             }
             else
@@ -120,12 +120,12 @@ namespace launchpadunity.Assets.Scripts.ResManager
                 {
                     slider.value = 1f;
 
-                    ExtractArchiveAndDelete(www.bytes, preset);
+                    bool isExtracted = ExtractArchiveAndDelete(www.bytes, preset);
                     if (downloadMasterQueue.Contains(preset))
                     {
                         downloadMasterQueue.Remove(preset);
                     }
-                    onDownloadFinished(true);
+                    onDownloadFinished(isExtracted);
                 }
                 else
                 {
@@ -140,23 +140,36 @@ namespace launchpadunity.Assets.Scripts.ResManager
             yield return new WaitForSeconds(0.5f);
         }
 
-        private void ExtractArchiveAndDelete(byte[] bytes, Preset preset)
+        /// <returns>false if the archive could not be extracted</returns>
+        private bool ExtractArchiveAndDelete(byte[] bytes, Preset preset)
         {
             string filename = Path.Combine(Application.persistentDataPath, preset.PresetName + ".zip");
  
             SaveByteArrayToFile(bytes, filename);
 
-            using (ZipFile zip = new ZipFile(filename))
+            try
             {
-                 
-                foreach (ZipEntry zipEntry in zip.Entries)
+                using (ZipFile zip = new ZipFile(filename))
                 {
-                    Debug.Log("zipentry: "+zipEntry.FileName);
+                 
+                    foreach (ZipEntry zipEntry in zip.Entries)
+                    {
+                        Debug.Log("zipentry: "+zipEntry.FileName);
                                       
-                    zipEntry.Extract(Path.Combine(Application.persistentDataPath, "PresetsData"), ExtractExistingFileAction.OverwriteSilently);
+                        zipEntry.Extract(Path.Combine(Application.persistentDataPath, "PresetsData"), ExtractExistingFileAction.OverwriteSilently);
+                    }
                 }
+                return true;
             }
-            File.Delete(filename);
+            catch (Exception e)
+            {
+                Debug.Log(e.ToString());
+                return false;
+            }
+            finally
+            {
+                File.Delete(filename);
+            }
         }
 
         public static void SaveByteArrayToFile(byte[] bytes, string filename)

@@ -122,9 +122,10 @@ namespace launchpadunity.Assets.Scripts.ResManager
             
             try
             {
-                WebClient webClient = new WebClient();
-                webClient.DownloadFile(url, filename);
-                webClient.Dispose();
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.DownloadFile(url, filename);
+                }
                 return 0;
             }
 

@@ -29,7 +29,7 @@ namespace launchpadunity.Assets.Scripts.Settings
         public const string RECORD_STOP                         = "record. stopped";
         public const string RECORD_DIALOG_SHOWED                = "record. dialog showed";
         public const string RECORD_X_BUTTON_PRESSED             = "record. x btn pressed";
-        public const string RECORD_UNSAVED_DIALOG_SHOWED        = "record. x btn pressed";
+        public const string RECORD_UNSAVED_DIALOG_SHOWED        = "record. unsaved dialog showed";
         public const string RECORD_UNSAVED_DIALOG_YES           = "record. exit dialog pressed YES";
         public const string RECORD_UNSAVED_DIALOG_NO            = "record. exit dialog pressed NO";
         public const string RECORD_SAVE_BUTTON_PRESSED          = "record. save btn pressed";
@@ -55,7 +55,7 @@ namespace launchpadunity.Assets.Scripts.Settings
 
         // preset manager events
         public const string PRESET_MANAGER_SELECT_PRESET_BTN_PRESSED    = "preset manager. preset selected";
-        public const string PRESET_MANAGER_REWARDED_VIDEO_PRESET_BTN_PRESSED    = "preset manager. preset selected";
+        public const string PRESET_MANAGER_REWARDED_VIDEO_PRESET_BTN_PRESSED    = "preset manager. rewarded video btn pressed";
         public const string PRESET_MANAGER_DOWNLOAD_PRESET_BTN_PRESSED  = "preset manager. download btn pressed";
         public const string PRESET_MANAGER_DOWNLOAD_PRESET_STARTED      = "preset manager. download started";
         public const string PRESET_MANAGER_DOWNLOAD_PRESET_FINISHED     = "preset manager. download finished";

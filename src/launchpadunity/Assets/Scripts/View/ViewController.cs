@@ -488,10 +488,9 @@ namespace launchpadunity.Assets.Scripts.View
 
             recDialogScript = RecDialogGO.GetComponent<RecordDialogScript>();
 
-            // This first call passes the raw slider value. OnVolumeSliderMoved adds SILENT_VOLUME
-            // to it.
+            // Offset by SILENT_VOLUME, as OnVolumeSliderMoved does.
             float masterVolume = masterVolumeSlider.GetComponent<Slider>().value;
-            soundEngine.SetMasterVolume(masterVolume);
+            soundEngine.SetMasterVolume(masterVolume + SoundEngine.SILENT_VOLUME);
             recTimeText = recordTimeLabel.GetComponent<Text>();
 
             bpmLabel.GetComponent<Text>().text = "bpm " + preset.Bpm;
@@ -655,16 +654,16 @@ namespace launchpadunity.Assets.Scripts.View
                 return false;
             }
 
-            // Shows an ad at most once per 65 seconds. After showing, the next one is requested at
-            // once.
+            // Shows an ad at most once per 65 seconds. After showing, the next one is requested
+            // once the shown one is closed.
             if (interstitial.IsLoaded())
             {
                 if ((DateTime.Now - lastTimeInterstitialShowed).TotalSeconds > 65)
                 {
                     Debug.Log("Showing interstital");
                     lastTimeInterstitialShowed = DateTime.Now;
+                    interstitial.OnAdClosed += (sender, args) => RequestInterstitial(adsHelper.GetNpa() == NPAHelper.NPA.NPA_ON);
                     interstitial.Show();
-                    RequestInterstitial(adsHelper.GetNpa() == NPAHelper.NPA.NPA_ON);
                     return true;
                 }
             }
