@@ -92,7 +92,7 @@ namespace Tests
             float[] silent = engine.TrimSilence2CH(new float[12]);
 
             Assert.Equal(5 + 50000, trimmed.Length);
-            Assert.Equal(new float[] { 0, 0, 0.5f, 0.5f, 0.2f, 0 }, trimmed[..6]);
+            Assert.Equal(new float[] { 0, 0, 0.5f, 0.5f, 0.2f, 0.2f, 0 }, trimmed[..7]);
             Assert.Equal(4 + 50000, silent.Length);
         }
 

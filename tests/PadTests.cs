@@ -1,7 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
+using launchpadunity.Assets.Scripts.Model;
 using System.Text.RegularExpressions;
 using launchpadunity.Assets.Scripts.Model.Pad;
+using launchpadunity.Assets.Scripts.ResManager;
 using launchpadunity.Assets.Scripts.SE;
+using launchpadunity.Assets.Scripts.SE.FMODSoundEngine;
 using launchpadunity.Assets.Scripts.View;
 using launchpadunity.Assets.Scripts.View.Fx;
 using UnityEngine;
@@ -168,6 +172,32 @@ namespace Tests
             }
 
             Assert.Equal(new[] { Color.red, Color.green, Color.yellow, Color.green, Color.red }, seen.Take(5));
+        }
+
+        [Fact]
+        public void LoopGroupsFromOneKeepTheBarAndStartWaitingLoops()
+        {
+            Preset preset = ResourceManager.LoadDefaultPresets().First(p => p.Id == 11);
+            foreach (LoopPad loop in preset.Pads.OfType<LoopPad>()) loop.LoopGroupId++;
+            var shifted = new FMODSoundEngine();
+            var beats = new List<int>();
+            shifted.OnBpmBeatListener = beats.Add;
+            shifted.LoadPreset(preset);
+            LoopPad first = preset.Pads.OfType<LoopPad>().First();
+            LoopPad second = preset.Pads.OfType<LoopPad>().Last();
+
+            shifted.PlayLoop(first);
+            shifted.Tick();
+            shifted.PlayLoop(second);
+            for (int i = 0; i < 150; i++)
+            {
+                Player.Frames(1);
+                shifted.Tick();
+            }
+
+            Assert.Equal(LoopPad.STATE_PLAYING, shifted.GetState(second));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, beats.Take(4));
+            shifted.Release();
         }
 
         [Fact]

@@ -1,8 +1,13 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
 using GDPR;
 using launchpadunity.Assets.Encoder;
 using launchpadunity.Assets.Scripts.Model.Pad;
+using launchpadunity.Assets.Scripts.ResManager;
+using launchpadunity.Assets.Scripts.SE.FMODSoundEngine;
 using launchpadunity.Assets.Scripts.Settings;
 using launchpadunity.Assets.Scripts.View;
 using NAudio.Wave;
@@ -83,6 +88,38 @@ namespace Tests
             Assert.Equal(take.length, PlayerPrefs.GetFloat("REC_" + file));
             Player.Click(DIALOG + "/ShareButton");
             Assert.True(Player.Printed("share: files [" + file + "]"));
+        }
+
+        private class SaveListener : OnSaveingFinishedListener
+        {
+            public readonly ManualResetEventSlim Finished = new ManualResetEventSlim();
+
+            public void OnSaveFinished() => Finished.Set();
+        }
+
+        [Fact]
+        public void AFullRecordBufferDropsTheRestAndAClipSavesWithItsOwnChannels()
+        {
+            var engine = (FMODSoundEngine)Player.Get<ViewController>("ViewController").soundEngine;
+            engine.StartRecordTask();
+            FieldInfo crec = typeof(FMODSoundEngine).GetField("crec", BindingFlags.Static | BindingFlags.NonPublic);
+            int capacity = ((float[])typeof(FMODSoundEngine).GetField("st", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Length;
+            crec.SetValue(null, capacity - 4);
+            var buffer = new float[2 * 512];
+            GCHandle pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            var state = new FMOD.DSP_STATE();
+            int outChannels = 2;
+            Assert.Equal(FMOD.RESULT.OK, FMODSoundEngine.myDSPRecorderCallback(ref state, pinned.AddrOfPinnedObject(), pinned.AddrOfPinnedObject(), 512, 2, ref outChannels));
+            pinned.Free();
+            Assert.Equal(capacity, crec.GetValue(null));
+
+            AudioClip mono = AudioClip.Create("mono", 1000, 1, 44100, false);
+            mono.SetData(Enumerable.Repeat(0.5f, 1000).ToArray(), 0);
+            var listener = new SaveListener();
+            TrackManager.SaveClip(mono, Path.Combine(Records, "Mono.mp3"), listener, null);
+            Assert.True(listener.Finished.Wait(10000));
+            using var reader = new WaveFileReader(Path.Combine(Records, "Mono.mp3.wav"));
+            Assert.Equal((1, 1000L), (reader.WaveFormat.Channels, reader.SampleCount));
         }
 
         [Fact]

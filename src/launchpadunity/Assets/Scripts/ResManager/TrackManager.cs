@@ -20,10 +20,10 @@ namespace launchpadunity.Assets.Scripts.ResManager
         /// </summary>
         public static int SaveClip(AudioClip clip, string path, OnSaveingFinishedListener listener, SavingProgressListener progressListener)
         {
-            // The buffer size 2 × clip.samples assumes two channels, matching the channel count of
-            // 2 given to the encoder. GetData runs here on the calling thread, so only the plain
-            // array reaches the worker.
-            float[] samples = new float[2 * clip.samples];
+            // The buffer holds clip.channels interleaved values per sample, the channel count given
+            // to the encoder. GetData runs here on the calling thread, so only the plain array
+            // reaches the worker.
+            float[] samples = new float[clip.channels * clip.samples];
             clip.GetData(samples, 0);
 
             List<object> args = new List<object>();
@@ -32,6 +32,7 @@ namespace launchpadunity.Assets.Scripts.ResManager
             args.Add(clip.frequency);
             args.Add(listener);
             args.Add(progressListener);
+            args.Add(clip.channels);
             Thread thread = new Thread(new ParameterizedThreadStart(DoWorkSave));
             thread.Start(args);
 
@@ -47,9 +48,10 @@ namespace launchpadunity.Assets.Scripts.ResManager
             int frequency = (int)list[2];
             OnSaveingFinishedListener listener = (OnSaveingFinishedListener)list[3];
             SavingProgressListener progressListener = (SavingProgressListener)list[4];
+            int channels = (int)list[5];
 
-            // Encodes at 192 kbps, 2 channels.
-            EncodeMP3.convert(samples, path, 192, frequency, 2, progressListener);
+            // Encodes at 192 kbps, with the clip's channels.
+            EncodeMP3.convert(samples, path, 192, frequency, channels, progressListener);
             listener.OnSaveFinished();
         }
 

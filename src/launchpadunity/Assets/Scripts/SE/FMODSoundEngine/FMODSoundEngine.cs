@@ -221,6 +221,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                     if (LoadLoop(loopPad) == 1)
                         return 1;
                     loopGroups[loopPad.LoopGroupId].Add(loopPad);
+                    if (firstLoopPad == null || firstLoopPad.LoopGroupId > loopPad.LoopGroupId)
+                        firstLoopPad = loopPad;
                 }
                 else if (pad is OneshotPad)
                 {
@@ -429,11 +431,13 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
         {
             if (waitingLoops.Contains(loopPad))
                 waitingLoops.Remove(loopPad);
-            channels[loopPad].setVolume(SILENT_VOLUME);
+            if (channels.ContainsKey(loopPad))
+                channels[loopPad].setVolume(SILENT_VOLUME);
         }
 
         public override void StopAll()
         {
+            waitingLoops.Clear();
             foreach (SoundPad sp in channels.Keys)
             {
                 channels[sp].setVolume(SILENT_VOLUME);
@@ -484,10 +488,10 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                     case OPENSTATE.LOADING:
                         return 2;
 
+                    // A sample stays READY while it plays; its channel's volume tells if it is audible.
                     case OPENSTATE.READY:
-                        return 1;
                     case OPENSTATE.PLAYING:
-                        if (currentVolume == SILENT_VOLUME)
+                        if (!channels.ContainsKey(loopPad) || currentVolume == SILENT_VOLUME)
                             return 1;
                         else
                             return 0;
@@ -791,12 +795,12 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             }
 
 
-            // Assumes group 0 holds at least one loop pad. Group 0 is the clock source for beats,
-            // so an empty group 0 throws here.
-            if (channels.ContainsKey(loopGroups[0][0]))
+            // The first loop pad of the lowest loop group is the clock source for beats; group 0
+            // may be empty.
+            if (firstLoopPad != null && channels.ContainsKey(firstLoopPad))
             {
                 uint position;
-                channels[loopGroups[0][0]].getPosition(out position, FMOD.TIMEUNIT.MS);
+                channels[firstLoopPad].getPosition(out position, FMOD.TIMEUNIT.MS);
                 // Counts beats from the position of the first loop in group 0, modulo a bar of 4.
                 // At 120 bpm and 1750 ms: 1750 * 120 / 60 / 1000 = 3 after integer truncation,
                 // then 3 % 4 = 3.
@@ -940,9 +944,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                     maxVal = Math.Abs(st[i]);
 
             // Scales the peak to 0.98 of full scale. For example, a peak of 0.5 gives koef 1.96.
-            // If nothing was recorded, maxVal is 0 and koef becomes infinity, and 0 * infinity
-            // turns the samples into NaN. TrimSilence2CH treats NaN as silence.
-            float koef = 0.98f / maxVal;
+            // A silent take (maxVal 0) is left as it is.
+            float koef = maxVal > 0 ? 0.98f / maxVal : 1;
 
             for (int i = 0; i < st.Length; i++)
                 st[i] *= koef;
@@ -965,6 +968,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             Debug.Log("Saving to: " + Path.Combine(path, filename + ".mp3"));
             TrackManager.SaveClip(clip, Path.Combine(path, filename + ".mp3"), listener, progressListener);             
             Debug.Log("Successfully saved");
+            savedRecName = filename;
+            savedRecNameFull = Path.Combine(path, filename + ".mp3");
 
 
             // Status is set as soon as SaveClip returns, whether or not saving finishes through
@@ -1019,12 +1024,11 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 }
             }
 
-            // Appends interleaved output samples to st from the mixer thread. crec is never
-            // bounded against st.Length, so the buffer holds at most 240 seconds of stereo at the
-            // mixer rate.
+            // Appends interleaved output samples to st from the mixer thread. Once st is full
+            // (240 seconds of stereo at the mixer rate) the rest is dropped.
             for (uint samp = 0; samp < length; samp++)
             {
-                for (int chan = 0; chan < outchannels; chan++)
+                for (int chan = 0; chan < outchannels && crec < st.Length; chan++)
                 {
                     float* fp1 = (float*)outbuffer;
                     st[crec++] = fp1[samp * outchannels + chan];
@@ -1083,15 +1087,15 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 positionEnd = 4;
             }
 
-            // The result keeps 50000 zero floats after the copied span, which is 25000 stereo
-            // frames of trailing silence. Array.Copy copies positionEnd - positionStart values and
-            // leaves out the sample at positionEnd itself.
+            // The result keeps zero floats after the copied span, about 25000 stereo frames of
+            // trailing silence. Array.Copy copies from positionStart up to and including the
+            // sample at positionEnd.
             float[] trimmed = new float[positionEnd - positionStart + 50000];
             for (int i = 0; i < trimmed.Length; i++)
             {
                 trimmed[i] = 0;
             }
-            Array.Copy(samples, positionStart, trimmed, 0, positionEnd - positionStart);
+            Array.Copy(samples, positionStart, trimmed, 0, positionEnd - positionStart + 1);
 
             return trimmed;
         }

@@ -53,6 +53,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
         private Dictionary<int, List<AudioSource>> channels = new Dictionary<int, List<AudioSource>>();
         private Dictionary<string, AudioClip> loopClips = new Dictionary<string, AudioClip>();
         private Queue<ClipLoadingParams> clipLoadingQueue = new Queue<ClipLoadingParams>();
+        private int runningClipLoads;
         private List<LoopPad> loopPads;
         private float pitchSweepSpeed = 0.08f;
         private float lpfSweepSpeed = 0.05f;
@@ -120,7 +121,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
         {
             clipLoadingQueue.Enqueue(new ClipLoadingParams(sample, sampleUrl, dstAS));
             //Сразу грузить больше 48 аудиоклипов опасно.
-            if (clipLoadingQueue.Count >= 48)
+            if (runningClipLoads < 48)
             {
                 RunNextClipLoadingTask();
             }
@@ -131,6 +132,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             if (clipLoadingQueue.Count == 0)
                 return;
             var p = clipLoadingQueue.Dequeue();
+            runningClipLoads++;
             context.StartCoroutine(LoadAudioClipToASS(p.sample, p.sampleUrl, p.dstAS));
         }
 
@@ -144,6 +146,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                 yield return null;
             }
             // Chains to the next queued load as soon as this one finishes.
+            runningClipLoads--;
             RunNextClipLoadingTask();
             if (sampleUrl != null)
             {
@@ -164,8 +167,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
 
         private void LoadLoop(LoopPad loopPad)
         {
-            // A null entry marks the loop as loading for GetState, and PlayLoop would assign a
-            // null clip.
+            // A null entry marks the loop as loading for GetState and PlayLoop.
             loopClips[loopPad.Sample.Url] = null;
             AddLoadingClipTaskToQ(loopPad.Sample, loopPad.Sample.Url, null);
             // Pads with the same LoopGroupId share one source, so starting one loop in a group
@@ -223,6 +225,10 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                     break;
                 }
             }
+
+            // A loop whose clip is still loading does not start.
+            if (loopClips[loopPad.Sample.Url] == null)
+                return;
 
             AudioSource aaa = loops[loopPad.LoopGroupId];
             aaa.Stop();
@@ -399,7 +405,14 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
 
         public override void Release()
         {
-
+            foreach (List<AudioSource> sources in channels.Values)
+            {
+                foreach (AudioSource source in sources)
+                {
+                    UnityEngine.Object.Destroy(source.gameObject);
+                }
+            }
+            channels.Clear();
         }
 
         public override int StartPitch(float pitch, bool sweep)
@@ -636,9 +649,8 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                     max = Math.Abs(st[i]);
                 }
             }
-            // Scales the peak to 0.98. If the buffer is silent, max is 0 and the samples become
-            // NaN.
-            float mm = 0.98f / max;
+            // Scales the peak to 0.98. A silent buffer (max 0) is left as it is.
+            float mm = max > 0 ? 0.98f / max : 1;
             for (int i = 0; i < st.Length; i++)
             {
                 st[i] *= mm;
@@ -672,6 +684,8 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             Debug.Log("Saving to: " + Path.Combine(path, filename + ".mp3"));
             TrackManager.SaveClip(clip, Path.Combine(path, filename + ".mp3"), listener, progressListener);
             Debug.Log("Successfully saved");
+            savedRecName = filename;
+            savedRecNameFull = Path.Combine(path, filename + ".mp3");
             recStatus = REC_SAVING_STATUS_SAVED;
         }
 
@@ -743,8 +757,8 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             {
                 processedSamples[i] = 0;
             }
-            // Copies end - begin values, which leaves out the last non-empty sample.
-            Array.Copy(samples, begin, processedSamples, 0, end - begin);
+            // Copies from begin up to and including the last non-empty sample at end.
+            Array.Copy(samples, begin, processedSamples, 0, end - begin + 1);
             return processedSamples;
         }
 
