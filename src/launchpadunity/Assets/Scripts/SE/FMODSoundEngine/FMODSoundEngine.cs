@@ -801,7 +801,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             {
                 uint position;
                 channels[firstLoopPad].getPosition(out position, FMOD.TIMEUNIT.MS);
-                // Counts beats from the position of the first loop in group 0, modulo a bar of 4.
+                // Counts beats from the position of that loop, modulo a bar of 4.
                 // At 120 bpm and 1750 ms: 1750 * 120 / 60 / 1000 = 3 after integer truncation,
                 // then 3 % 4 = 3.
                 int currentBeat = (int)(position * currentPreset.Bpm / 60 / 1000) % 4;
