@@ -146,6 +146,7 @@ public class AudioPlayerScript : MonoBehaviour {
 
         AudioClip clip = www.GetAudioClip();
         yield return clip;
+        www.Dispose();
 
         this.globalASRC.clip = clip;
         this.globalASRC.Play();
