@@ -86,7 +86,7 @@ namespace Tests
         public void TrimSilenceCutsLeadingAndTrailingSilence()
         {
             var engine = new FMODSoundEngine();
-            typeof(FMODSoundEngine).GetField("crec", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 12);
+            typeof(FMODSoundEngine).GetField("recordedSamples", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 12);
 
             float[] trimmed = engine.TrimSilence2CH(new float[] { 0, 0, 0, 0, 0.5f, 0.5f, 0.2f, 0.2f, 0, 0, 0, 0 });
             float[] silent = engine.TrimSilence2CH(new float[12]);

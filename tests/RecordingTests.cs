@@ -102,16 +102,16 @@ namespace Tests
         {
             var engine = (FMODSoundEngine)Player.Get<ViewController>("ViewController").soundEngine;
             engine.StartRecordTask();
-            FieldInfo crec = typeof(FMODSoundEngine).GetField("crec", BindingFlags.Static | BindingFlags.NonPublic);
-            int capacity = ((float[])typeof(FMODSoundEngine).GetField("st", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Length;
-            crec.SetValue(null, capacity - 4);
+            FieldInfo recordedSamples = typeof(FMODSoundEngine).GetField("recordedSamples", BindingFlags.Static | BindingFlags.NonPublic);
+            int capacity = ((float[])typeof(FMODSoundEngine).GetField("recordBuffer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Length;
+            recordedSamples.SetValue(null, capacity - 4);
             var buffer = new float[2 * 512];
             GCHandle pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
             var state = new FMOD.DSP_STATE();
             int outChannels = 2;
             Assert.Equal(FMOD.RESULT.OK, FMODSoundEngine.myDSPRecorderCallback(ref state, pinned.AddrOfPinnedObject(), pinned.AddrOfPinnedObject(), 512, 2, ref outChannels));
             pinned.Free();
-            Assert.Equal(capacity, crec.GetValue(null));
+            Assert.Equal(capacity, recordedSamples.GetValue(null));
 
             AudioClip mono = AudioClip.Create("mono", 1000, 1, 44100, false);
             mono.SetData(Enumerable.Repeat(0.5f, 1000).ToArray(), 0);

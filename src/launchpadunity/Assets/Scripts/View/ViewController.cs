@@ -28,7 +28,7 @@ namespace launchpadunity.Assets.Scripts.View
         /// Countdown for FuckOncePadsHierarchyForBatching: the hierarchy is flattened on the fifth
         /// Update and never again, since the counter then goes negative and never returns to zero.
         /// </summary>
-        private int fuckedC = 5;
+        private int batchingCountdown = 5;
 
         public GameObject padPrefab;
 
@@ -453,11 +453,11 @@ namespace launchpadunity.Assets.Scripts.View
             preset = null;
             // With no saved selection, preset id 11 is used. If no preset has the id, the first
             // preset is the fallback.
-            int selectedPreseIndex = PlayerPrefs.GetInt(SELECTED_PRESET_INDEX_ID, 11);
+            int selectedPresetId = PlayerPrefs.GetInt(SELECTED_PRESET_INDEX_ID, 11);
 
             for (int index = 0; index < presets.Count; index++)
             {
-                if (presets[index].Id == selectedPreseIndex)
+                if (presets[index].Id == selectedPresetId)
                 {
                     preset = presets[index];
                 }
@@ -591,11 +591,11 @@ namespace launchpadunity.Assets.Scripts.View
 
             for (int i = 0; i < launchpadGrid.transform.childCount; i++)
             {
-                GameObject gOBI = launchpadGrid.transform.GetChild(i).gameObject;
-                PadView pv = gOBI.GetComponent<PadView>();
+                GameObject child = launchpadGrid.transform.GetChild(i).gameObject;
+                PadView pv = child.GetComponent<PadView>();
                 if (pv is FxPadView)
                 {
-                    gOBI.SetActive(false);
+                    child.SetActive(false);
                 }
             }
 
@@ -615,8 +615,8 @@ namespace launchpadunity.Assets.Scripts.View
         /// </summary>
         public void FuckOncePadsHierarchyForBatching()
         {
-            fuckedC--;
-            if (fuckedC != 0)
+            batchingCountdown--;
+            if (batchingCountdown != 0)
             {
                 return;
             }
@@ -719,15 +719,15 @@ namespace launchpadunity.Assets.Scripts.View
         {
             for (int i = 0; i < launchpadGrid.transform.childCount; i++)
             {
-                GameObject gOBI = launchpadGrid.transform.GetChild(i).gameObject;
-                PadView pv = gOBI.GetComponent<PadView>();
+                GameObject child = launchpadGrid.transform.GetChild(i).gameObject;
+                PadView pv = child.GetComponent<PadView>();
                 if (pv is FxPadView)
                 {
-                    gOBI.transform.gameObject.SetActive(isActive);
-                    int siblingIndex = gOBI.transform.GetSiblingIndex();
+                    child.transform.gameObject.SetActive(isActive);
+                    int siblingIndex = child.transform.GetSiblingIndex();
                     try
                     {
-                        gOBI.transform.parent.GetChild(siblingIndex + 1).gameObject.SetActive(!isActive);
+                        child.transform.parent.GetChild(siblingIndex + 1).gameObject.SetActive(!isActive);
                     }
                     catch (Exception)
                     {

@@ -137,15 +137,15 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
         {
             loadingFinished = false;
             FlurrySDK.Flurry.LogEvent("launchpad. loading preset started");
-            ADVANCEDSETTINGS ustanovki = new ADVANCEDSETTINGS();
-            lowlevelSystem.getAdvancedSettings(ref ustanovki);
+            ADVANCEDSETTINGS advancedSettings = new ADVANCEDSETTINGS();
+            lowlevelSystem.getAdvancedSettings(ref advancedSettings);
             // Zero codec and ASIO counts leave these choices to FMOD's defaults before the samples
             // are created.
-            ustanovki.maxVorbisCodecs = 0;
-            ustanovki.maxADPCMCodecs = 0;
-            ustanovki.maxFADPCMCodecs = 0;
-            ustanovki.ASIONumChannels = 0;
-            lowlevelSystem.setAdvancedSettings(ref ustanovki);
+            advancedSettings.maxVorbisCodecs = 0;
+            advancedSettings.maxADPCMCodecs = 0;
+            advancedSettings.maxFADPCMCodecs = 0;
+            advancedSettings.ASIONumChannels = 0;
+            lowlevelSystem.setAdvancedSettings(ref advancedSettings);
             currentPreset = preset;
             List<BasePad> pads = preset.Pads;
             lowlevelSystem.createChannelGroup("masterChannelGroup", out masterChannelGroup);
@@ -501,9 +501,9 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             }
             else if (type == typeof(OneshotPad))
             {
-                OneshotPad loopPad = (OneshotPad)pad;
+                OneshotPad oneshotPad = (OneshotPad)pad;
 
-                oneshotSounds[loopPad].getOpenState(out openstate, out percents, out starving, out diskbusy);
+                oneshotSounds[oneshotPad].getOpenState(out openstate, out percents, out starving, out diskbusy);
 
                 if (openstate == OPENSTATE.LOADING)
                 {
@@ -903,20 +903,20 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 
         static string datapath = Application.persistentDataPath;
 
-        static int crec = 0;
+        static int recordedSamples = 0;
 
         private DateTime recordTimeStart;
         private System.TimeSpan recordTime;
         private bool isRecording = false;
-        static float[] st;
+        static float[] recordBuffer;
         public void StartRecordTask()
         {
             recordTimeStart = System.DateTime.Now;
-            crec = 0;
+            recordedSamples = 0;
             // Sized for 240 seconds of two-channel audio. At 48000 Hz this is 2 * 48000 * 240 =
             // 23,040,000 floats, about 92 MB.
-            st = new float[2 * samplerate * 240];
-            for (int i = 0; i < st.Length; i++) st[i] = 0;
+            recordBuffer = new float[2 * samplerate * 240];
+            for (int i = 0; i < recordBuffer.Length; i++) recordBuffer[i] = 0;
             isRecording = true;
             FMOD.RESULT s = myRecordingDSP.setBypass(false);
         }
@@ -933,28 +933,28 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
         public void StopRecordTask()
         {
             recStatus = REC_SAVING_STATUS_INPROGRESS;
-            // Bypass cuts off the callback so st stops growing before it is scanned.
+            // Bypass cuts off the callback so recordBuffer stops growing before it is scanned.
             isRecording = false;
             myRecordingDSP.setBypass(true);
 
             //нормализация записанного звука
             float maxVal = 0;
-            for (int i = 0; i < st.Length; i++)
-                if (maxVal < Math.Abs(st[i]))
-                    maxVal = Math.Abs(st[i]);
+            for (int i = 0; i < recordBuffer.Length; i++)
+                if (maxVal < Math.Abs(recordBuffer[i]))
+                    maxVal = Math.Abs(recordBuffer[i]);
 
-            // Scales the peak to 0.98 of full scale. For example, a peak of 0.5 gives koef 1.96.
+            // Scales the peak to 0.98 of full scale. For example, a peak of 0.5 gives scale 1.96.
             // A silent take (maxVal 0) is left as it is.
-            float koef = maxVal > 0 ? 0.98f / maxVal : 1;
+            float scale = maxVal > 0 ? 0.98f / maxVal : 1;
 
-            for (int i = 0; i < st.Length; i++)
-                st[i] *= koef;
+            for (int i = 0; i < recordBuffer.Length; i++)
+                recordBuffer[i] *= scale;
 
 
-            st = TrimSilence2CH(st);
+            recordBuffer = TrimSilence2CH(recordBuffer);
 
             if (onRecordFinishedListener != null)
-                onRecordFinishedListener(st); else
+                onRecordFinishedListener(recordBuffer); else
                 Debug.LogError("onRecordFinishedListener doesn't set");
 
         }
@@ -998,8 +998,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             desc.numoutputbuffers = 1;
 
             // Read and process data
-            js = myDSPRecorderCallback;
-            desc.read = js;
+            recorderReadCallback = myDSPRecorderCallback;
+            desc.read = recorderReadCallback;
 
             return desc;
         }
@@ -1007,7 +1007,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
         /// The delegate is held in a static field so the garbage collector keeps it alive while
         /// native FMOD calls it through the DSP description.
         /// </summary>
-        private static FMOD.DSP_READCALLBACK js;
+        private static FMOD.DSP_READCALLBACK recorderReadCallback;
         public unsafe static FMOD.RESULT myDSPRecorderCallback(ref FMOD.DSP_STATE dsp_state, IntPtr inbuffer, IntPtr outbuffer, uint length, int inchannels, ref int outchannels)
         {
 
@@ -1024,14 +1024,14 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 }
             }
 
-            // Appends interleaved output samples to st from the mixer thread. Once st is full
-            // (240 seconds of stereo at the mixer rate) the rest is dropped.
+            // Appends interleaved output samples to recordBuffer from the mixer thread. Once
+            // recordBuffer is full (240 seconds of stereo at the mixer rate) the rest is dropped.
             for (uint samp = 0; samp < length; samp++)
             {
-                for (int chan = 0; chan < outchannels && crec < st.Length; chan++)
+                for (int chan = 0; chan < outchannels && recordedSamples < recordBuffer.Length; chan++)
                 {
                     float* fp1 = (float*)outbuffer;
-                    st[crec++] = fp1[samp * outchannels + chan];
+                    recordBuffer[recordedSamples++] = fp1[samp * outchannels + chan];
                 }
             }
 
@@ -1081,7 +1081,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             }
             // The fallback covers an empty recording and a buffer that is all silence, so the
             // result still has a short valid length.
-            if (positionEnd < positionStart || crec == 0)
+            if (positionEnd < positionStart || recordedSamples == 0)
             {
                 positionStart = 0;
                 positionEnd = 4;

@@ -75,8 +75,8 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
         private int lastFlangerId;
         private int lastStutterId;
         private float stutterTime;
-        private float[] st;
-        private int crec;
+        private float[] recordBuffer;
+        private int recordedSamples;
         private DateTime recordTimeStart;
         private TimeSpan recordTime;
         private bool isRecording;
@@ -133,10 +133,10 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                 return;
             var p = clipLoadingQueue.Dequeue();
             runningClipLoads++;
-            context.StartCoroutine(LoadAudioClipToASS(p.sample, p.sampleUrl, p.dstAS));
+            context.StartCoroutine(LoadAudioClipToAudioSource(p.sample, p.sampleUrl, p.dstAS));
         }
 
-        private IEnumerator LoadAudioClipToASS(Sample sample, string sampleUrl, AudioSource dstAS)
+        private IEnumerator LoadAudioClipToAudioSource(Sample sample, string sampleUrl, AudioSource dstAS)
         {
             // Resources paths omit the extension, so the last four characters are cut. This
             // assumes a three-letter extension, e.g. "kick.wav" becomes "kick".
@@ -230,14 +230,14 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             if (loopClips[loopPad.Sample.Url] == null)
                 return;
 
-            AudioSource aaa = loops[loopPad.LoopGroupId];
-            aaa.Stop();
-            aaa.clip = loopClips[loopPad.Sample.Url];
-            originalClipsOnLoopGroups[loopPad.LoopGroupId] = aaa.clip;
-            aaa.Play();
+            AudioSource loopSource = loops[loopPad.LoopGroupId];
+            loopSource.Stop();
+            loopSource.clip = loopClips[loopPad.Sample.Url];
+            originalClipsOnLoopGroups[loopPad.LoopGroupId] = loopSource.clip;
+            loopSource.Play();
             // Wraps to the new clip's length. For example, sample 150000 in a clip of 96000
             // samples starts at 54000. This must run after Play, because Play resets the position.
-            aaa.timeSamples = currentSamples % aaa.clip.samples;
+            loopSource.timeSamples = currentSamples % loopSource.clip.samples;
         }
 
         public override void StopLoop(LoopPad loopPad)
@@ -558,17 +558,17 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                 int currentSamples = -1;
                 foreach (var index in loops.Keys)
                 {
-                    AudioSource aaa = loops[index];
-                    if (!aaa.isPlaying)
+                    AudioSource loopSource = loops[index];
+                    if (!loopSource.isPlaying)
                         continue;
                     if (currentSamples == -1)
                     {
-                        currentSamples = aaa.timeSamples;
+                        currentSamples = loopSource.timeSamples;
                     }
-                    aaa.Stop();
-                    aaa.clip = originalClipsOnLoopGroups[index];
-                    aaa.Play();
-                    aaa.timeSamples = currentSamples;
+                    loopSource.Stop();
+                    loopSource.clip = originalClipsOnLoopGroups[index];
+                    loopSource.Play();
+                    loopSource.timeSamples = currentSamples;
                 }
             }
         }
@@ -619,13 +619,13 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
         public void StartRecordTask()
         {
             recordTimeStart = DateTime.Now;
-            crec = 0;
+            recordedSamples = 0;
             // Four minutes of stereo. At 48000 Hz this is 23,040,000 floats. Anything past that is
             // dropped.
-            st = new float[2 * sampleRate * 4 * 60];
-            for (int i = 0; i < st.Length; i++)
+            recordBuffer = new float[2 * sampleRate * 4 * 60];
+            for (int i = 0; i < recordBuffer.Length; i++)
             {
-                st[i] = 0;
+                recordBuffer[i] = 0;
             }
             isRecording = true;
         }
@@ -642,31 +642,31 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             // Stops capture before the buffer is rescaled.
             isRecording = false;
             float max = 0;
-            for (int i = 0; i < st.Length; i++)
+            for (int i = 0; i < recordBuffer.Length; i++)
             {
-                if (max < Math.Abs(st[i]))
+                if (max < Math.Abs(recordBuffer[i]))
                 {
-                    max = Math.Abs(st[i]);
+                    max = Math.Abs(recordBuffer[i]);
                 }
             }
             // Scales the peak to 0.98. A silent buffer (max 0) is left as it is.
-            float mm = max > 0 ? 0.98f / max : 1;
-            for (int i = 0; i < st.Length; i++)
+            float scale = max > 0 ? 0.98f / max : 1;
+            for (int i = 0; i < recordBuffer.Length; i++)
             {
-                st[i] *= mm;
+                recordBuffer[i] *= scale;
             }
 
-            Debug.Log("ST LEN: " + st.Length);
+            Debug.Log("ST LEN: " + recordBuffer.Length);
 
             // The trim runs over the whole buffer, so the unused zero tail is removed.
-            st = TrimSilence2CH(st);
+            recordBuffer = TrimSilence2CH(recordBuffer);
 
-            Debug.Log("ST LEN after trim: " + st.Length);
+            Debug.Log("ST LEN after trim: " + recordBuffer.Length);
 
             if (onRecordFinishedListener != null)
             {
                 // Called on the worker thread, not Unity's main thread.
-                onRecordFinishedListener(st);
+                onRecordFinishedListener(recordBuffer);
             }
             else
             {
@@ -701,10 +701,10 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             if (isRecording)
             {
                 // Stops silently once the buffer is full.
-                for (int i = 0; i < data.Length && crec < st.Length; i++)
+                for (int i = 0; i < data.Length && recordedSamples < recordBuffer.Length; i++)
                 {
-                    st[crec] = data[i];
-                    crec++;
+                    recordBuffer[recordedSamples] = data[i];
+                    recordedSamples++;
                 }
             }
         }
@@ -746,7 +746,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
 
             }
             // An empty recording falls back to a tiny slice, so the copy below stays in range.
-            if (end < begin || crec == 0)
+            if (end < begin || recordedSamples == 0)
             {
                 begin = 0;
                 end = 4;
