@@ -1,6 +1,7 @@
 using launchpadunity.Assets.Scripts.Model;
 using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.ResManager;
+using launchpadunity.Assets.Scripts.Settings;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,7 +62,7 @@ public class LoadingSceneMainScript : MonoBehaviour {
         int versionCode = 0;
 
         versionCode = PlayerPrefs.GetInt(PP_VERSION_CODE, 0);
-        PlayerPrefs.SetInt(PP_VERSION_CODE, 45);
+        PlayerPrefs.SetInt(PP_VERSION_CODE, DefaultSettings.VERSION_CODE);
         PlayerPrefs.Save();
 
         List<Preset> defaultPresets = ResourceManager.LoadDefaultPresets();
@@ -77,7 +78,7 @@ public class LoadingSceneMainScript : MonoBehaviour {
 
     private void LoadMainScene()
     {
-        SceneManager.LoadScene(1);
+        SceneManager.LoadScene(Scenes.MAIN_SCENE);
     }
 
     // Update is called once per frame

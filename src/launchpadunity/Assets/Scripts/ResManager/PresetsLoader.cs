@@ -126,7 +126,7 @@ namespace launchpadunity.Assets.Scripts.ResManager
                 {
                     webClient.DownloadFile(url, filename);
                 }
-                return 0;
+                return ResourceManager.RESULT_OK;
             }
 
             catch (Exception e)
@@ -134,7 +134,7 @@ namespace launchpadunity.Assets.Scripts.ResManager
                 Debug.Log(e.ToString());
             }
             File.Delete(filename);
-            return 1;
+            return ResourceManager.RESULT_ERR;
         }
 
        

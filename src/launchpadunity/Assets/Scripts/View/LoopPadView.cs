@@ -21,7 +21,7 @@ namespace launchpadunity.Assets.Scripts.View
         public Sprite activeSprite;
         public Sprite waitingSprite;
         private Color waitingColor;
-        private int state = 2;
+        private int state = SoundPad.STATE_LOADING;
         private int lastState = -1;
 
         private void Start()
@@ -79,16 +79,16 @@ namespace launchpadunity.Assets.Scripts.View
 
             switch( state )
             {
-                case 0: // Playing
+                case LoopPad.STATE_PLAYING:
                     context.soundEngine.StopLoop( pad );
                     break;
 
                 // A press on a loop that is waiting to start cancels it.
-                case 3: // Waiting
+                case LoopPad.STATE_WAITING_TO_PLAY:
                     context.soundEngine.StopLoop( pad );
                     break;
 
-                case 1: // Stopped
+                case LoopPad.STATE_STOPPED:
                     context.soundEngine.PlayLoop( pad );
                     break;
 
@@ -103,7 +103,7 @@ namespace launchpadunity.Assets.Scripts.View
 
             switch( stateAct )
             {
-                case 0: // Playing
+                case LoopPad.STATE_PLAYING:
                     image.color = activeColor;
                     slider.value = context.soundEngine.GetPosition( attachedPad );
                     sliderBackImage.color = sliderBackColor;
@@ -116,7 +116,7 @@ namespace launchpadunity.Assets.Scripts.View
                     }
                     break;
 
-                case 3: // Waiting
+                case LoopPad.STATE_WAITING_TO_PLAY:
                     image.color = activeColor;
                     text.color = textInactiveColor;
                     if ( stateAct != lastState )
@@ -125,7 +125,7 @@ namespace launchpadunity.Assets.Scripts.View
                     }
                     break;
 
-                case 1: // Stopped
+                case LoopPad.STATE_STOPPED:
                     image.color = inactiveColor;
                     slider.value = 0;
                     sliderBackImage.color = sliderInactiveColor;

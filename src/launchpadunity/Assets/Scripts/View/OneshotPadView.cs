@@ -70,7 +70,7 @@ namespace launchpadunity.Assets.Scripts.View
             int state = context.soundEngine.GetState( attachedPad );
 
             // An empty pad is greyed out whether or not it is pressed.
-            if ( state == 2 ) //Empty
+            if ( state == SoundPad.STATE_LOADING )
             {
                 image.color = inactiveColor;
                 text.color = inactiveColor;

@@ -11,6 +11,7 @@ using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.ResManager;
 using launchpadunity.Assets.Scripts.SE;
 using launchpadunity.Assets.Scripts.SE.FMODSoundEngine;
+using launchpadunity.Assets.Scripts.Settings;
 using launchpadunity.Assets.Scripts.View.Fx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -658,7 +659,7 @@ namespace launchpadunity.Assets.Scripts.View
             // once the shown one is closed.
             if (interstitial.IsLoaded())
             {
-                if ((DateTime.Now - lastTimeInterstitialShowed).TotalSeconds > 65)
+                if ((DateTime.Now - lastTimeInterstitialShowed).TotalSeconds > DefaultSettings.admobInterstitialCooldownInSeconds)
                 {
                     Debug.Log("Showing interstital");
                     lastTimeInterstitialShowed = DateTime.Now;
@@ -805,7 +806,7 @@ namespace launchpadunity.Assets.Scripts.View
         {
             PlayerPrefs.SetInt(SELECTED_PRESET_INDEX_ID, preset.Id);
             PlayerPrefs.Save();
-            SceneManager.LoadScene(1);
+            SceneManager.LoadScene(Scenes.MAIN_SCENE);
         }
 
         public void Share(string filename)

@@ -12,6 +12,7 @@ using System.Collections;
 using launchpadunity.Assets.Scripts.ResManager;
 using System.Threading;
 using launchpadunity.Assets.Encoder;
+using launchpadunity.Assets.Scripts.Settings;
 
 namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 {
@@ -218,8 +219,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 if (pad is LoopPad)
                 {
                     LoopPad loopPad = (LoopPad)pad;
-                    if (LoadLoop(loopPad) == 1)
-                        return 1;
+                    if (LoadLoop(loopPad) == RESULT_ERROR)
+                        return RESULT_ERROR;
                     loopGroups[loopPad.LoopGroupId].Add(loopPad);
                     if (firstLoopPad == null || firstLoopPad.LoopGroupId > loopPad.LoopGroupId)
                         firstLoopPad = loopPad;
@@ -227,8 +228,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 else if (pad is OneshotPad)
                 {
                     OneshotPad padd = (OneshotPad)pad;
-                    if (LoadOneshot(padd) == 1)
-                        return 1;
+                    if (LoadOneshot(padd) == RESULT_ERROR)
+                        return RESULT_ERROR;
                 }
 
                 if (pad is SoundPad)
@@ -262,12 +263,12 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 filterDSP[i].setParameterFloat(1, LPF_MAX);
                 filterDSP[i].setParameterFloat(3, -30f);
                 filterDSP[i].setParameterInt(4, (int)DSP_MULTIBAND_EQ_FILTER_TYPE.HIGHPASS_48DB);
-                filterDSP[i].setParameterFloat(5, 20);
+                filterDSP[i].setParameterFloat(5, MIN_FILT_FREQ_B);
                 filterDSP[i].setParameterFloat(7, -30f);
             }
 
             FlurrySDK.Flurry.LogEvent("launchpad. preset loaded successfully");
-            return 0;
+            return RESULT_OK;
         }
 
         /// <summary>
@@ -281,7 +282,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 
             if(filename == null)
             {                
-                return 1;
+                return RESULT_ERROR;
             }
 
             FMOD.Sound newSound;
@@ -290,7 +291,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             lowlevelSystem.createSound(filename, MODE.LOOP_NORMAL | MODE.NONBLOCKING | MODE.CREATESAMPLE, out newSound);
             loopSounds[loopPad] = newSound;
 
-            return 0;
+            return RESULT_OK;
         }
 
         /// <summary>
@@ -305,14 +306,14 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             if(filename == null)
             {
                 
-                return 1;
+                return RESULT_ERROR;
             }
 
 
             FMOD.Sound newSound;
             lowlevelSystem.createSound(filename, MODE.LOOP_OFF | MODE.NONBLOCKING | MODE.CREATESAMPLE, out newSound);
             oneshotSounds[oneshotPad] = newSound;
-            return 0;
+            return RESULT_OK;
         }
 
         private string LoadSample(Sample sample)
@@ -468,7 +469,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 
                 if (waitingLoops.Contains(loopPad))
                 {
-                    return 3;
+                    return LoopPad.STATE_WAITING_TO_PLAY;
                 }
 
                 // States are 0 audible or oneshot ready, 1 ready but silent, 2 loading, and 3
@@ -486,15 +487,15 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 switch (openstate)
                 {
                     case OPENSTATE.LOADING:
-                        return 2;
+                        return SoundPad.STATE_LOADING;
 
                     // A sample stays READY while it plays; its channel's volume tells if it is audible.
                     case OPENSTATE.READY:
                     case OPENSTATE.PLAYING:
                         if (!channels.ContainsKey(loopPad) || currentVolume == SILENT_VOLUME)
-                            return 1;
+                            return LoopPad.STATE_STOPPED;
                         else
-                            return 0;
+                            return LoopPad.STATE_PLAYING;
                     default:
                         break;
                 }
@@ -507,7 +508,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 
                 if (openstate == OPENSTATE.LOADING)
                 {
-                    return 2;
+                    return SoundPad.STATE_LOADING;
                 }
             }
 
@@ -772,12 +773,12 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 foreach (BasePad padCurrent in currentPreset.Pads)
                 {
                     int state = GetState(padCurrent);
-                    if (state == 3)
+                    if (state == LoopPad.STATE_WAITING_TO_PLAY)
                     {
                         allBuffering = true;
                     }
 
-                    if (state == 2 || state == 2)
+                    if (state == SoundPad.STATE_LOADING)
                     {
                         allLoaded = false;
                         break;
@@ -915,7 +916,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             recordedSamples = 0;
             // Sized for 240 seconds of two-channel audio. At 48000 Hz this is 2 * 48000 * 240 =
             // 23,040,000 floats, about 92 MB.
-            recordBuffer = new float[2 * samplerate * 240];
+            recordBuffer = new float[2 * samplerate * DefaultSettings.MAX_REC_LEN_S];
             for (int i = 0; i < recordBuffer.Length; i++) recordBuffer[i] = 0;
             isRecording = true;
             FMOD.RESULT s = myRecordingDSP.setBypass(false);

@@ -2,6 +2,7 @@ using DG.Tweening;
 using launchpadunity.Assets.Scripts.Model;
 using launchpadunity.Assets.Scripts.Model.Pad;
 using launchpadunity.Assets.Scripts.ResManager;
+using launchpadunity.Assets.Scripts.Settings;
 using launchpadunity.Assets.Scripts.View;
 using System;
 using System.Collections;
@@ -257,16 +258,16 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                 LoopPad lp = (LoopPad)pad;
                 if (loopClips[lp.Sample.Url] == null)
                 {
-                    return 2;
+                    return SoundPad.STATE_LOADING;
                 }
 
                 // Playing the group counts only if the group's clip is this pad's clip.
                 if (loops[lp.LoopGroupId].isPlaying && loops[lp.LoopGroupId].clip == loopClips[lp.Sample.Url])
                 {
-                    return 0;
+                    return LoopPad.STATE_PLAYING;
                 }
 
-                return 1;
+                return LoopPad.STATE_STOPPED;
             }
 
             if (pad is OneshotPad)
@@ -274,7 +275,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
                 OneshotPad op = (OneshotPad)pad;
                 if (oneshots[op.Sample.Url] == null || oneshots[op.Sample.Url].clip == null)
                 {
-                    return 2;
+                    return SoundPad.STATE_LOADING;
                 }
             }
 
@@ -622,7 +623,7 @@ namespace launchpadunity.Assets.Scripts.SE.Unity
             recordedSamples = 0;
             // Four minutes of stereo. At 48000 Hz this is 23,040,000 floats. Anything past that is
             // dropped.
-            recordBuffer = new float[2 * sampleRate * 4 * 60];
+            recordBuffer = new float[2 * sampleRate * DefaultSettings.MAX_REC_LEN_S];
             for (int i = 0; i < recordBuffer.Length; i++)
             {
                 recordBuffer[i] = 0;
