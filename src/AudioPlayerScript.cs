@@ -138,7 +138,6 @@ public class AudioPlayerScript : MonoBehaviour {
 
     private IEnumerator LoadTrackFromFileAndPlay(string filename)
     {
-        string trackName = Path.GetFileName(filename).Split('.')[0];
         string url = "file:///" + filename;
 
         WWW www = new WWW(url);

@@ -252,7 +252,6 @@ public class PresetCard : MonoBehaviour
          if (!audioClipsLoadingQ.Contains(filename))
          {
              audioClipsLoadingQ.Add(filename);
-             string trackName = Path.GetFileName(filename).Split('.')[0];
           
              string url;
 
@@ -332,7 +331,7 @@ public class PresetCard : MonoBehaviour
         Flurry.LogEvent("preset manager. buy btn pressed");
         presetManagerController.OnPurchaseButtonPressed(preset);
         // Only visual feedback. The controller handles the purchase itself.
-        var t = transform.Find("layoutBuy").Find("ButtonMain").Find("imageBuy").DOScale(0.9f, 0.3f).SetLoops(4, LoopType.Yoyo);
+        transform.Find("layoutBuy").Find("ButtonMain").Find("imageBuy").DOScale(0.9f, 0.3f).SetLoops(4, LoopType.Yoyo);
 
     }
 

@@ -31,7 +31,6 @@ public class XYTouchZone : MonoBehaviour
     {
         viewController = viewContorllerGO.GetComponent<ViewController>();
         rectTransform = GetComponent<RectTransform>();
-        Vector3 touchZonePos = RectTransformUtility.WorldToScreenPoint(Camera.main, rectTransform.position);
 
         // Lets touches come through the mouse API, so one code path covers touch and mouse.
         Input.simulateMouseWithTouches = true;

@@ -47,8 +47,6 @@ namespace GoogleMobileAds.Api
 
     public class Reward : EventArgs
     {
-        public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     /// <summary>What every ad of the stand-in shares: requests are printed and kept, nothing loads by itself.</summary>
@@ -120,7 +118,7 @@ namespace GoogleMobileAds.Api
             if (!TakeShown()) return;
             Host.Later(() =>
             {
-                OnUserEarnedReward?.Invoke(this, new Reward { Type = "unlock", Amount = 1 });
+                OnUserEarnedReward?.Invoke(this, new Reward());
                 OnAdClosed?.Invoke(this, EventArgs.Empty);
             });
         }

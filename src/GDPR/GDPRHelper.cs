@@ -40,7 +40,7 @@ namespace GDPR {
             } else {
                 Debug.Log("GDPR is defined"); 
                 string text = www.downloadHandler.text;
-                var jsonObj = JObject.Parse(text); ;
+                var jsonObj = JObject.Parse(text);
                 string countryCode = (string)jsonObj.GetValue("countryCode");
 
                 // A failed lookup has no country code and counts as GDPR, as no answer does.

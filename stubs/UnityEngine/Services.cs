@@ -384,8 +384,6 @@ namespace UnityEngine
     /// <summary>Screen and world points are the same; a local point is the point less the rect's position.</summary>
     public static class RectTransformUtility
     {
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
-
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = (Vector3)screenPoint - rect.position;

@@ -229,8 +229,6 @@ namespace launchpadunity.Assets.Scripts.View
 
         public void HandleUserEarnedReward(object sender, Reward args)
         {
-            string type = args.Type;
-            double amount = args.Amount;
             Debug.Log("HandleRewardBasedVideoRewarded");
 
             // rewardedAction is set in ShowRewarded, so a reward with no Show call before it does
@@ -440,7 +438,7 @@ namespace launchpadunity.Assets.Scripts.View
 
             // The helper reports back through OnGDPRResultCome; this method keeps no reference to
             // it.
-            GDPRHelper helper = new GDPRHelper(OnGDPRResultCome, this);
+            new GDPRHelper(OnGDPRResultCome, this);
             List<Preset> presets = ResourceManager.LoadPresetListBackup();
             // A backup whose first pad has a non-empty Color is replaced with the default presets,
             // which are saved back. This throws when the list or the first preset's pads are

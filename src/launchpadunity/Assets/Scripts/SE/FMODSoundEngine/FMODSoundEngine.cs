@@ -126,12 +126,11 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
         private void initRecDSP()
         {            
             FMOD.DSP_DESCRIPTION desc = CreateDSPDesc();
-            uint handle;
-            FMOD.RESULT result = lowlevelSystem.createDSP(ref desc, out myRecordingDSP);
+            lowlevelSystem.createDSP(ref desc, out myRecordingDSP);
             // The recorder sits bypassed at the head of the master group until StartRecordTask
             // enables it.
-            result = myRecordingDSP.setBypass(true);
-            result = masterChannelGroup.addDSP(0, myRecordingDSP);
+            myRecordingDSP.setBypass(true);
+            masterChannelGroup.addDSP(0, myRecordingDSP);
         }
 
         public override int LoadPreset(Preset preset)
@@ -474,8 +473,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
 
                 // States are 0 audible or oneshot ready, 1 ready but silent, 2 loading, and 3
                 // waiting for the bar.
-                bool isPlaying = false; ;
-                float currentVolume = 0; ;
+                float currentVolume = 0;
 
                 if (channels.ContainsKey(loopPad))
                 {
@@ -919,7 +917,7 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             recordBuffer = new float[2 * samplerate * DefaultSettings.MAX_REC_LEN_S];
             for (int i = 0; i < recordBuffer.Length; i++) recordBuffer[i] = 0;
             isRecording = true;
-            FMOD.RESULT s = myRecordingDSP.setBypass(false);
+            myRecordingDSP.setBypass(false);
         }
 
         FMOD.DSP myRecordingDSP;
