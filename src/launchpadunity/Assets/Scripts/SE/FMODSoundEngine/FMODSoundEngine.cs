@@ -226,8 +226,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
                 }
                 else if (pad is OneshotPad)
                 {
-                    OneshotPad padd = (OneshotPad)pad;
-                    if (LoadOneshot(padd) == RESULT_ERROR)
+                    OneshotPad oneshotPad = (OneshotPad)pad;
+                    if (LoadOneshot(oneshotPad) == RESULT_ERROR)
                         return RESULT_ERROR;
                 }
 
@@ -1016,10 +1016,10 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             {
                 for (int chan = 0; chan < outchannels; chan++)
                 {
-                    float* fp2 = (float*)outbuffer;
-                    float* fp1 = (float*)inbuffer;
+                    float* output = (float*)outbuffer;
+                    float* input = (float*)inbuffer;
 
-                    fp2[samp * outchannels + chan] = fp1[samp * inchannels + chan];
+                    output[samp * outchannels + chan] = input[samp * inchannels + chan];
                 }
             }
 
@@ -1029,8 +1029,8 @@ namespace launchpadunity.Assets.Scripts.SE.FMODSoundEngine
             {
                 for (int chan = 0; chan < outchannels && recordedSamples < recordBuffer.Length; chan++)
                 {
-                    float* fp1 = (float*)outbuffer;
-                    recordBuffer[recordedSamples++] = fp1[samp * outchannels + chan];
+                    float* output = (float*)outbuffer;
+                    recordBuffer[recordedSamples++] = output[samp * outchannels + chan];
                 }
             }
 
